@@ -1,0 +1,42 @@
+using System.Net.NetworkInformation;
+using System.Management;
+using System.Net.Sockets;
+
+using LtfsMgmtLib.Base;
+using LtfsMgmtLib.Exceptions;
+using LtfsMgmtLib.Requests;
+using LtfsMgmtLib.Util;
+using LtfsMgmtLib.Util.LinuxDaemon;
+
+namespace LtfsMgmtLib.Server.Processors {
+    class CLoadProcessor : CSeMgmtProcessor {
+        //////////////////////////////////////////////////
+        // properties
+        //////////////////////////////////////////////////
+        public CLoadRequest Request {
+            get {
+                return (CLoadRequest)base.Request;
+            }
+        }
+
+
+        //////////////////////////////////////////////////
+        // class methods
+        //////////////////////////////////////////////////
+        public static CMgmtProcessor Create() {
+            CMgmtProcessor    roMgmtProcessor;
+            roMgmtProcessor = new CLoadProcessor();
+            return roMgmtProcessor;
+        }
+
+        //////////////////////////////////////////////////
+        // methods
+        //////////////////////////////////////////////////
+        // This executes in another thread
+        protected override void MainProcess() {
+            PostProgress( CMgmtRequest.EProgress.MEDIUM_MOUNTING );
+            m_roLtfsSeDevice.MountMedium();
+            PostProgress( CMgmtRequest.EProgress.MEDIUM_MOUNTED );
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Concurrent;
+using CR = LtfsMgmtLib.Server;
+using RQ = LtfsMgmtLib.Requests;
+using CE = LtfsMgmtLib.Entities;
+
+namespace LtfsMgmtLib.Server.Processors
+{
+    /// <summary>
+    /// A delegate to create a processor for the specified request type
+    /// </summary>
+    /// <returns></returns>
+    internal delegate CMgmtProcessor DCreateProcessor();
+}
