@@ -344,6 +344,32 @@ namespace PanelCommon
             return true;
         }
 
+        //メッセージ受信
+        public unsafe Boolean ReceiveMessage(ref byte[] buffer, int ReadSize)
+        {
+
+            /*メッセージを受信*/
+            uint cbRead;
+            try
+            {
+                fixed (byte* pBuffer = buffer)
+                {
+                    if ( ! ReadFile(hPipe, pBuffer, (uint)ReadSize, &cbRead, 0))
+                    {
+                        LogReport.Send(60114, name, FormatMessage(Marshal.GetLastWin32Error()));
+                        return false;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                LogReport.Send(60114, name, e.Message);
+                return false;
+            }
+
+            return true;
+        }
+
         //クローズ
         public void Close()
         {
