@@ -312,6 +312,30 @@ namespace PanelCommon
 
         }
 
+        /*サーバーがパイプを作成するまで最大 nTimeout 秒待ってクライアントとして接続*/
+        public Boolean OpenClient(int nTimeout)
+        {
+            // WaitNamedPipe fails at once while no server has created the pipe yet, so the check
+            // is repeated until the server appears or the time is up.
+            DateTime dtLimit = DateTime.Now.AddSeconds(nTimeout);
+            while (!IsAvailable(name))
+            {
+                if (dtLimit <= DateTime.Now)
+                {
+                    LogReport.Send(60112, name, FormatMessage(Marshal.GetLastWin32Error()));
+                    return false;
+                }
+                Thread.Sleep(100);
+            }
+            return OpenClient();
+        }
+
+        /*パイプが接続を受け付けるか確認*/
+        public static Boolean IsAvailable(String _name)
+        {
+            return WaitNamedPipe(_name, 1);
+        }
+
         //メッセージ送信
         public Boolean SendMessage(byte[] buffer,int WriteSize)
         {

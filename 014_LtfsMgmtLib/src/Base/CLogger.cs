@@ -2,9 +2,8 @@ using System;
 using System.Diagnostics;
 using LtfsMgmtLib.AncientCode.PanelCommon;
 using LtfsMgmtLib.AncientCode.LtfsManager;
+using RegistryAccess = LtfsMgmtLib.AncientCode.LtfsManager.RegistryAccess;
 using Microsoft.Win32;
-using LtfsMgmtLib.Common;
-using LtfsMgmt;
 
 namespace LtfsMgmtLib.Base
 {

@@ -11,7 +11,6 @@ using Microsoft.Win32.SafeHandles;
 using System.Collections;
 using System.Diagnostics;
 using LtfsMgmtLib.Requester;
-using LtfsMgmtLib.ServLib;
 using LtfsMgmtLib.Server.Processors;
 using LtfsMgmtRes.Properties;
 

@@ -22,6 +22,15 @@ namespace LtfsMgmtLib.Exceptions
     public class CLtfsDriveInterfaceException : CMgmtException
     {
         /// <summary>
+        /// Codes the callers pass in the frame-skip slot of Create; UNKNOWN_ERROR keeps the
+        /// default, so the message names the calling method.
+        /// </summary>
+        public static class CodeId
+        {
+            public const int UNKNOWN_ERROR = 1;
+        }
+
+        /// <summary>
         /// コンストラクタ
         /// </summary>
         public CLtfsDriveInterfaceException()

@@ -270,7 +270,7 @@ namespace LtfsMgmtLib.Requester {
 
                 LtfsMgmtLib.Exceptions.CMgmtException   roMgmtException;
                 roMgmtException = Exceptions.CMgmtException.Create( LtfsMgmtRes.Properties.MessageResources.LTFS60234E,
-                    e, nTraceLevel: LogLevel.Crit );
+                    e );
                 throw roMgmtException;
             }
             catch ( Exception e ) {

@@ -5,9 +5,6 @@ using System.Runtime.Serialization;
 
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;
-using LtfsMgmtLib.Tape.Ibm;
-using LtfsMgmtLib.Util;
-using LtfsMgmtLib.Util.LinuxDaemon;
 
 namespace LtfsMgmtLib.Requests {
     [DataContract]

@@ -193,7 +193,8 @@ namespace LtfsMgmtLib.Requests
       typeof(CPrepareRollbackRequest),
       typeof(CLeMgmtRequest),
       typeof(LtfsMgmtLib.Requests.LE.CLeConfigureRequest),
-      typeof(LtfsMgmtLib.Requests.LE.CLeConfigureRequest)
+      typeof(LtfsMgmtLib.Requests.LE.CLeGetDeviceListRequest),
+      typeof(LtfsMgmtLib.Requests.LE.CLeMountHelpRequest)
       };
     }
 

@@ -3,7 +3,6 @@ using System.Text;
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;
 using LtfsMgmtLib.Requests;
-using LtfsMgmtLib.Util.LinuxDaemon;
 
 namespace LtfsMgmtLib.Requests {
     public class CUnformatOptions {

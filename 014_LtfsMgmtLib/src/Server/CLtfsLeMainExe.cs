@@ -6,6 +6,7 @@ using System.Threading;
 
 using LtfsMgmtLib.AncientCode.LtfsManager;
 using LtfsMgmtLib.AncientCode.PanelCommon;
+using LtfsExeMessage = LtfsMgmtLib.AncientCode.LtfsManager.LtfsExeMessage;
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;
 using LtfsMgmtLib.Properties;

@@ -8,9 +8,7 @@ using System.IO;
 
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;
-using LtfsMgmtLib.Constants;
 using LtfsMgmtRes.Properties;
-using LtfsMgmtLib.Util;
 using System.Diagnostics;
 
 namespace LtfsMgmtLib.Server

@@ -336,7 +336,7 @@ namespace LtfsMgmtLib.Server
 								}
 								catch (Exception e)
 								{
-									this.HandleException(e, false);
+									this.HandleException(e);
 								}
 							}
 						}

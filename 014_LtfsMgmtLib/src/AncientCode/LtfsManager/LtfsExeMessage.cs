@@ -2,6 +2,7 @@ using System;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
 using System.Text;
+using NamedPipe = PanelCommon.NamedPipe;
 
 namespace LtfsMgmtLib.AncientCode.LtfsManager
 {

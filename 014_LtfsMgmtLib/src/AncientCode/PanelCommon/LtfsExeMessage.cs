@@ -10,6 +10,7 @@ using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.ServiceModel.Channels;
 using System.IO;
+using NamedPipe = PanelCommon.NamedPipe;
 
 
 namespace LtfsMgmtLib.AncientCode.PanelCommon

@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
+using NamedPipe = PanelCommon.NamedPipe;
 
 namespace LtfsMgmtLib.AncientCode.PanelCommon
 {

@@ -5,8 +5,6 @@ using System.Net.Sockets;
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;
 using LtfsMgmtLib.Requests;
-using LtfsMgmtLib.Util;
-using LtfsMgmtLib.Util.LinuxDaemon;
 
 namespace LtfsMgmtLib.Server.Processors {
     class CLoadProcessor : CSeMgmtProcessor {

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using CR = LtfsMgmtLib.Server;
 using RQ = LtfsMgmtLib.Requests;
-using CE = LtfsMgmtLib.Entities;
 
 namespace LtfsMgmtLib.Server.Processors
 {

@@ -183,7 +183,7 @@ namespace LtfsMgmtLib.Server.Processors.LE
 			
 			if(0!=(int)roRegVals[InternalResources.REGVAL_LtfsLeExeReceiveStdout])
 			{
-				m_roStdoutState = LtfsMgmtLib.Base.COutputReceivingState.CreateStdoutReceivingState();
+				m_roStdoutState = LtfsMgmtLib.Server.COutputReceivingState.CreateStdoutReceivingState();
 		        m_roStdoutState.FilterIn = (string[])roRegVals[InternalResources.REGVAL_LtfsLeExeStdoutFilterIn];
 		        m_roStdoutState.FilterOut = (string[])roRegVals[InternalResources.REGVAL_LtfsLeExeStdoutFilterOut];
 		        m_roStdoutState.Terminator = (string[])roRegVals[InternalResources.REGVAL_LtfsLeExeStdoutTerminator];
@@ -191,7 +191,7 @@ namespace LtfsMgmtLib.Server.Processors.LE
 			}
 			if(0!=(int)roRegVals[InternalResources.REGVAL_LtfsLeExeReceiveStderr])
 			{
-		        m_roStderrState = LtfsMgmtLib.Base.COutputReceivingState.CreateStderrReceivingState();
+		        m_roStderrState = LtfsMgmtLib.Server.COutputReceivingState.CreateStderrReceivingState();
 		        m_roStderrState.FilterIn = (string[])roRegVals[InternalResources.REGVAL_LtfsLeExeStderrFilterIn];
 		        m_roStderrState.FilterOut = (string[])roRegVals[InternalResources.REGVAL_LtfsLeExeStderrFilterOut];
 		        m_roStderrState.Terminator = (string[])roRegVals[InternalResources.REGVAL_LtfsLeExeStderrTerminator];
