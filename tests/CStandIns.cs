@@ -24,6 +24,12 @@ namespace LtfsTests
             }
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(StateDir, "registry"));
             Environment.SetEnvironmentVariable("LTFS_STANDIN_DIR", StateDir);
+            Seed();
+        }
+
+        /// <summary>Writes the registry and the stand-ins' drives and cartridges afresh (SE).</summary>
+        public static void Seed()
+        {
             LtfsStubSetup.CStubSetup.Write("SE", LtfsStubSetup.CStubSetup.NetTcpPort + 1);
         }
 

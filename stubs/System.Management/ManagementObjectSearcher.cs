@@ -101,7 +101,7 @@ namespace System.Management
                 {
                     nProgram = 0;
                 }
-                string strProcName = Path.GetFileName(astrArgs[nProgram]);
+                string strProcName = astrArgs[nProgram].Substring(astrArgs[nProgram].LastIndexOfAny(new[] { '/', '\\' }) + 1);
                 if (strName != null && !strProcName.Equals(strName, StringComparison.OrdinalIgnoreCase))
                 {
                     continue;

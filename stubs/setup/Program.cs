@@ -1,13 +1,18 @@
 /*
  * Stand-in setup: writes the registry that the services, commands and dialogs read, for a small
- * set of stand-in drives, in SE or LE edition. Mono keeps the registry in the folder named by
- * MONO_REGISTRY_PATH; the stand-ins keep their state in LTFS_STANDIN_DIR (stubs/env.sh sets both).
- * The programs and libraries it names are the stand-ins built into the same folder as this program.
+ * set of stand-in drives, in SE or LE edition, and seeds the stand-ins' state: two drives with a
+ * cartridge each (TAPE01 formatted with three index generations, TAPE02 formatted but left
+ * inconsistent), a blank cartridge TAPE03 on the shelf, and two library devices for LE.
+ * Mono keeps the registry in the folder named by MONO_REGISTRY_PATH; the stand-ins keep their
+ * state in LTFS_STANDIN_DIR (stubs/env.sh sets both). The programs and libraries it names are the
+ * stand-ins built into the same folder as this program.
  *
  *   mono bin/LtfsStubSetup.exe [SE|LE]
+ *   mono bin/LtfsStubSetup.exe load <host.bus.target.lun> <cartridge>    (an operator loads a cartridge)
  */
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.Win32;
 
 namespace LtfsStubSetup
@@ -18,18 +23,25 @@ namespace LtfsStubSetup
         private const string sm_strLtfsMgr = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\services\LtfsMgr";
         private const string sm_strScsi = @"HKEY_LOCAL_MACHINE\HARDWARE\DEVICEMAP\Scsi";
 
-        /// <summary>The stand-in drives: SCSI target id and serial number, all on port 0, bus 0.</summary>
-        public static readonly string[,] Drives = { { "1", "SIM0000001" }, { "2", "SIM0000002" } };
+        /// <summary>The stand-in drives: SCSI target id, serial number, firmware and loaded cartridge, all on port 0, bus 0.</summary>
+        public static readonly string[,] Drives = { { "1", "SIM0000001", "C7Q1", "TAPE01" }, { "2", "SIM0000002", "C7P9", "TAPE02" } };
+
+        /// <summary>The stand-in library devices (LE): SCSI target id and serial number.</summary>
+        public static readonly string[,] LibraryDevices = { { "5", "LIB0000001" }, { "6", "LIB0000002" } };
 
         /// <summary>WCF port the management service listens on.</summary>
         public const int NetTcpPort = 48734;
 
         public static int Main(string[] astrArgs)
         {
+            if (astrArgs.Length == 3 && astrArgs[0] == "load")
+            {
+                return Load(astrArgs[1], astrArgs[2]) ? 0 : 1;
+            }
             string strEdition = (astrArgs.Length == 0) ? "SE" : astrArgs[0].ToUpper();
             if (strEdition != "SE" && strEdition != "LE")
             {
-                Console.Error.WriteLine("usage: LtfsStubSetup.exe [SE|LE]");
+                Console.Error.WriteLine("usage: LtfsStubSetup.exe [SE|LE] | load <host.bus.target.lun> <cartridge>");
                 return 1;
             }
             Write(strEdition, NetTcpPort);
@@ -40,9 +52,10 @@ namespace LtfsStubSetup
 
         public static void Write(string strEdition, int nPort)
         {
-            // Program paths end in a Windows separator before the file name, which is how the code
-            // takes the file name off a path; Mono starts a program given that way.
-            Func<string, string> ProgramPath = strName => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + @"\" + strName;
+            // Program paths end in ".\<file name>": the code takes the file name after the last
+            // Windows separator, Mono starts the program, and the program finds its assemblies in
+            // the folder before the last "/".
+            Func<string, string> ProgramPath = strName => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + @"/.\" + strName;
             string strState = Environment.GetEnvironmentVariable("LTFS_STANDIN_DIR") ?? "/tmp/ltfs-standin";
             Directory.CreateDirectory(Path.Combine(strState, "work"));
             Directory.CreateDirectory(Path.Combine(strState, "log"));
@@ -60,6 +73,11 @@ namespace LtfsStubSetup
             Registry.SetValue(strMain, "WorkDirectory", Path.Combine(strState, "work"));
             Registry.SetValue(strMain, "WorkingDirectory", strState);
             Registry.SetValue(strMain, "Backend", "scsilib");
+            // what the LE program prints: ready for the mount request, mount failed, mounted, unmounted
+            Registry.SetValue(strMain, "LtfsLeExeMountStdoutMount", new[] { "waiting for the mount request" });
+            Registry.SetValue(strMain, "LtfsLeExeMountStdoutUnmount", new[] { "Mount failed" });
+            Registry.SetValue(strMain, "LtfsLeExeMountStdoutTerminate", new[] { "mounted on [A-Z]$" });
+            Registry.SetValue(strMain, "LtfsLeExeUnmountStdoutTerminate", new[] { "unmounted from [A-Z]$" });
 
             string strPanels = sm_strLtfs + @"\Panels";
             Registry.SetValue(strPanels, "FormatExe", ProgramPath("LtfsFormatStandIn.exe"));
@@ -76,14 +94,61 @@ namespace LtfsStubSetup
             Registry.SetValue(strLog, "LogFileLevel", 2);
             Registry.SetValue(strLog, "LogViewLevel", 2);
 
+            foreach (string strKind in new[] { "drives", "cartridges", "changer" })
+            {
+                if (Directory.Exists(Path.Combine(strState, strKind)))
+                {
+                    Directory.Delete(Path.Combine(strState, strKind), true);
+                }
+                Directory.CreateDirectory(Path.Combine(strState, strKind));
+            }
             for (int i = 0; i < Drives.GetLength(0); i++)
             {
                 string strLun = string.Format(@"{0}\Scsi Port 0\Scsi Bus 0\Target Id {1}\Logical Unit Id 0", sm_strScsi, Drives[i, 0]);
                 Registry.SetValue(strLun, "DeviceName", "Tape" + i);
                 Registry.SetValue(strLun, "DeviceType", "TapePeripheral");
-                Registry.SetValue(strLun, "Identifier", "STANDIN LTO SIM 0001");
+                Registry.SetValue(strLun, "Identifier", "STANDIN LTO SIM " + Drives[i, 2]);
                 Registry.SetValue(strLun, "SerialNumber", Drives[i, 1]);
+                WriteState(strState, "drives", "0.0." + Drives[i, 0] + ".0", "serial=" + Drives[i, 1], "vendor=STANDIN",
+                    "model=LTO SIM", "firmware=" + Drives[i, 2], "device_name=Tape" + i, "append_only=0", "cartridge=" + Drives[i, 3]);
             }
+            for (int i = 0; i < LibraryDevices.GetLength(0); i++)
+            {
+                WriteState(strState, "changer", "0.0." + LibraryDevices[i, 0] + ".0", "serial=" + LibraryDevices[i, 1],
+                    "vendor=STANDIN", "model=LIB SIM", "firmware=L100", "device_name=Changer" + i);
+            }
+            WriteState(strState, "cartridges", "TAPE01", "formatted=1", "consistent=1", "volume_name=VOL01", "volume_serial=TAPE01",
+                "uuid=6f1c2a3e-0000-4000-8000-000000000001", "format_time=2026/12/01 09:00:00",
+                "generation.1=2026/12/01 09:00:00.000000000", "generation.2=2026/12/02 10:30:00.000000000", "generation.3=2026/12/03 11:45:00.000000000");
+            WriteState(strState, "cartridges", "TAPE02", "formatted=1", "consistent=0", "volume_name=VOL02", "volume_serial=TAPE02",
+                "uuid=6f1c2a3e-0000-4000-8000-000000000002", "format_time=2026/12/05 08:00:00", "generation.1=2026/12/05 08:00:00.000000000");
+            WriteState(strState, "cartridges", "TAPE03", "formatted=0");
+        }
+
+        private static void WriteState(string strState, string strKind, string strName, params string[] astrLines)
+        {
+            File.WriteAllLines(Path.Combine(strState, strKind, strName), astrLines);
+        }
+
+        /// <summary>Puts a shelf cartridge into an empty drive.</summary>
+        public static bool Load(string strDevice, string strCartridge)
+        {
+            string strState = Environment.GetEnvironmentVariable("LTFS_STANDIN_DIR") ?? "/tmp/ltfs-standin";
+            string strDrive = Path.Combine(strState, "drives", strDevice);
+            if (!File.Exists(strDrive) || !File.Exists(Path.Combine(strState, "cartridges", strCartridge)))
+            {
+                Console.Error.WriteLine("No drive {0} or no cartridge {1}", strDevice, strCartridge);
+                return false;
+            }
+            string[] astrLines = File.ReadAllLines(strDrive);
+            if (astrLines.Any(s => s.StartsWith("cartridge=") && s.Length > "cartridge=".Length))
+            {
+                Console.Error.WriteLine("The drive {0} is not empty", strDevice);
+                return false;
+            }
+            File.WriteAllLines(strDrive, astrLines.Where(s => !s.StartsWith("cartridge=")).Concat(new[] { "cartridge=" + strCartridge }));
+            Console.WriteLine("Cartridge {0} loaded into {1}", strCartridge, strDevice);
+            return true;
         }
     }
 }
