@@ -27,10 +27,10 @@ namespace LtfsTests
             Seed();
         }
 
-        /// <summary>Writes the registry and the stand-ins' drives and cartridges afresh (SE).</summary>
-        public static void Seed()
+        /// <summary>Writes the registry and the stand-ins' drives and cartridges afresh.</summary>
+        public static void Seed(string strEdition = "SE")
         {
-            LtfsStubSetup.CStubSetup.Write("SE", LtfsStubSetup.CStubSetup.NetTcpPort + 1);
+            LtfsStubSetup.CStubSetup.Write(strEdition, LtfsStubSetup.CStubSetup.NetTcpPort + 1);
         }
 
         public CStandIns(IMessageSink roMessageSink) : base(roMessageSink)

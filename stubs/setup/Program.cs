@@ -60,39 +60,39 @@ namespace LtfsStubSetup
             Directory.CreateDirectory(Path.Combine(strState, "work"));
             Directory.CreateDirectory(Path.Combine(strState, "log"));
 
-            Registry.SetValue(sm_strLtfs + @"\Version", "Edition", strEdition);
-            Registry.SetValue(sm_strLtfs + @"\Libraries", "DriveInterface", @"ltfs\libtape-scsilib.dll");
-            Registry.SetValue(sm_strLtfs + @"\Libraries", "LibraryInterface", @"ltfs\libchanger-scsilib.dll");
+            SetValue(sm_strLtfs + @"\Version", "Edition", strEdition);
+            SetValue(sm_strLtfs + @"\Libraries", "DriveInterface", @"ltfs\libtape-scsilib.dll");
+            SetValue(sm_strLtfs + @"\Libraries", "LibraryInterface", @"ltfs\libchanger-scsilib.dll");
 
             string strMain = sm_strLtfs + @"\Main";
-            Registry.SetValue(strMain, "LtfsExe", ProgramPath("LtfsSeStandIn.exe"));
-            Registry.SetValue(strMain, "LtfsExeArgPrefix", "-o devname=");
-            Registry.SetValue(strMain, "LtfsExeArgSuffix", "");
-            Registry.SetValue(strMain, "LtfsLeExe", ProgramPath("LtfsLeStandIn.exe"));
-            Registry.SetValue(strMain, "LtfsLeExeWorkingDirectory", strState);
-            Registry.SetValue(strMain, "WorkDirectory", Path.Combine(strState, "work"));
-            Registry.SetValue(strMain, "WorkingDirectory", strState);
-            Registry.SetValue(strMain, "Backend", "scsilib");
+            SetValue(strMain, "LtfsExe", ProgramPath("LtfsSeStandIn.exe"));
+            SetValue(strMain, "LtfsExeArgPrefix", "-o devname=");
+            SetValue(strMain, "LtfsExeArgSuffix", "");
+            SetValue(strMain, "LtfsLeExe", ProgramPath("LtfsLeStandIn.exe"));
+            SetValue(strMain, "LtfsLeExeWorkingDirectory", strState);
+            SetValue(strMain, "WorkDirectory", Path.Combine(strState, "work"));
+            SetValue(strMain, "WorkingDirectory", strState);
+            SetValue(strMain, "Backend", "scsilib");
             // what the LE program prints: ready for the mount request, mount failed, mounted, unmounted
-            Registry.SetValue(strMain, "LtfsLeExeMountStdoutMount", new[] { "waiting for the mount request" });
-            Registry.SetValue(strMain, "LtfsLeExeMountStdoutUnmount", new[] { "Mount failed" });
-            Registry.SetValue(strMain, "LtfsLeExeMountStdoutTerminate", new[] { "mounted on [A-Z]$" });
-            Registry.SetValue(strMain, "LtfsLeExeUnmountStdoutTerminate", new[] { "unmounted from [A-Z]$" });
+            SetValue(strMain, "LtfsLeExeMountStdoutMount", new[] { "waiting for the mount request" });
+            SetValue(strMain, "LtfsLeExeMountStdoutUnmount", new[] { "Mount failed" });
+            SetValue(strMain, "LtfsLeExeMountStdoutTerminate", new[] { "mounted on [A-Z]$" });
+            SetValue(strMain, "LtfsLeExeUnmountStdoutTerminate", new[] { "unmounted from [A-Z]$" });
 
             string strPanels = sm_strLtfs + @"\Panels";
-            Registry.SetValue(strPanels, "FormatExe", ProgramPath("LtfsFormatStandIn.exe"));
-            Registry.SetValue(strPanels, "CheckExe", ProgramPath("LtfsCheckStandIn.exe"));
+            SetValue(strPanels, "FormatExe", ProgramPath("LtfsFormatStandIn.exe"));
+            SetValue(strPanels, "CheckExe", ProgramPath("LtfsCheckStandIn.exe"));
 
             string strManagement = sm_strLtfs + @"\Management";
-            Registry.SetValue(strManagement, "NetTcpPort", nPort);
-            Registry.SetValue(strManagement, "RequesterReceiveTimeout", "00:05:00");
-            Registry.SetValue(strManagement, "RequesterOperationTimeout", "00:05:00");
+            SetValue(strManagement, "NetTcpPort", nPort);
+            SetValue(strManagement, "RequesterReceiveTimeout", "00:05:00");
+            SetValue(strManagement, "RequesterOperationTimeout", "00:05:00");
 
             string strLog = sm_strLtfsMgr + @"\Log";
-            Registry.SetValue(strLog, "LogFileName", Path.Combine(strState, "log", "ltfs.csv"));
-            Registry.SetValue(strLog, "EventLogLevel", 2);
-            Registry.SetValue(strLog, "LogFileLevel", 2);
-            Registry.SetValue(strLog, "LogViewLevel", 2);
+            SetValue(strLog, "LogFileName", Path.Combine(strState, "log", "ltfs.csv"));
+            SetValue(strLog, "EventLogLevel", 2);
+            SetValue(strLog, "LogFileLevel", 2);
+            SetValue(strLog, "LogViewLevel", 2);
 
             foreach (string strKind in new[] { "drives", "cartridges", "changer" })
             {
@@ -105,10 +105,10 @@ namespace LtfsStubSetup
             for (int i = 0; i < Drives.GetLength(0); i++)
             {
                 string strLun = string.Format(@"{0}\Scsi Port 0\Scsi Bus 0\Target Id {1}\Logical Unit Id 0", sm_strScsi, Drives[i, 0]);
-                Registry.SetValue(strLun, "DeviceName", "Tape" + i);
-                Registry.SetValue(strLun, "DeviceType", "TapePeripheral");
-                Registry.SetValue(strLun, "Identifier", "STANDIN LTO SIM " + Drives[i, 2]);
-                Registry.SetValue(strLun, "SerialNumber", Drives[i, 1]);
+                SetValue(strLun, "DeviceName", "Tape" + i);
+                SetValue(strLun, "DeviceType", "TapePeripheral");
+                SetValue(strLun, "Identifier", "STANDIN LTO SIM " + Drives[i, 2]);
+                SetValue(strLun, "SerialNumber", Drives[i, 1]);
                 WriteState(strState, "drives", "0.0." + Drives[i, 0] + ".0", "serial=" + Drives[i, 1], "vendor=STANDIN",
                     "model=LTO SIM", "firmware=" + Drives[i, 2], "device_name=Tape" + i, "append_only=0", "cartridge=" + Drives[i, 3]);
             }
@@ -123,6 +123,18 @@ namespace LtfsStubSetup
             WriteState(strState, "cartridges", "TAPE02", "formatted=1", "consistent=0", "volume_name=VOL02", "volume_serial=TAPE02",
                 "uuid=6f1c2a3e-0000-4000-8000-000000000002", "format_time=2026/12/05 08:00:00", "generation.1=2026/12/05 08:00:00.000000000");
             WriteState(strState, "cartridges", "TAPE03", "formatted=0");
+        }
+
+        /// <summary>
+        /// Sets a value through a key it closes, so Mono writes it out at once and the programs
+        /// started next read it.
+        /// </summary>
+        private static void SetValue(string strKeyName, string strValueName, object oValue)
+        {
+            using (RegistryKey roKey = Registry.LocalMachine.CreateSubKey(strKeyName.Substring(strKeyName.IndexOf('\\') + 1)))
+            {
+                roKey.SetValue(strValueName, oValue);
+            }
         }
 
         private static void WriteState(string strState, string strKind, string strName, params string[] astrLines)

@@ -210,11 +210,19 @@ namespace LtfsMgmtLib.Base
             List<string> roValueNameList = new List<string>( Enum.GetNames( typeof( ERegValSet1 ) ) );
             if( flgSaveRegValSet2 )
                 roValueNameList.AddRange( Enum.GetNames( typeof( ERegValSet2 ) ) );
-            foreach( string strValueName in roValueNameList )
+            // One key, closed at the end: Mono's registry writes the values out on closing and reads
+            // the entry afresh when it is next opened, so values the LTFS program writes are seen.
+            RegistryKey roRoot;
+            string strSubKey;
+            CMisc.ParseRegistryKeyName( str, out roRoot, out strSubKey );
+            using( RegistryKey roKey = roRoot.CreateSubKey( strSubKey ) )
             {
-                object data = GetValue( strValueName, null );
-                if( !object.ReferenceEquals( data, null ) )
-                    Registry.SetValue( str, strValueName, data );
+                foreach( string strValueName in roValueNameList )
+                {
+                    object data = GetValue( strValueName, null );
+                    if( !object.ReferenceEquals( data, null ) )
+                        roKey.SetValue( strValueName, data );
+                }
             }
         }
 

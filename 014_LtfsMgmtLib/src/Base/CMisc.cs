@@ -90,7 +90,7 @@ namespace LtfsMgmtLib.Base
 			RegistryKey roRegKeyRoot;
 			ParseRegistryKeyName(strKeyName, out roRegKeyRoot, out strSubKey, nKeysToCutoff);
 
-			roRegKeyRoot.DeleteSubKeyTree(strSubKey);
+			roRegKeyRoot.DeleteSubKeyTree(strSubKey, false);
 		}
 
 		//-----------------------------

@@ -75,9 +75,9 @@ namespace LtfsMgmtLib.Requester {
 
             m_roDictRequested.Clear();
 
-            System.ServiceModel.NetNamedPipeBinding            roBinding;
+            System.ServiceModel.Channels.Binding            roBinding;
 
-            roBinding                 = new System.ServiceModel.NetNamedPipeBinding( System.ServiceModel.NetNamedPipeSecurityMode.None );
+            roBinding                 = LtfsMgmtLib.Server.CMgmtServer.CreateBinding();
 
             
             Dictionary<string, object> roRegValMap = CMisc.GetRegistryValues(sm_roDefRegValMap, InternalResources.REGKEY_LTFS_Management );
@@ -89,7 +89,14 @@ namespace LtfsMgmtLib.Requester {
             roDuplexChannelFactory = new System.ServiceModel.DuplexChannelFactory<LtfsMgmtLib.Server.IMgmtServer>( 
                 this, roBinding, new System.ServiceModel.EndpointAddress( LtfsMgmtLib.Server.CMgmtServer.ServerUri ) );
 
-            m_roMgmtServerProxy     = roDuplexChannelFactory.CreateChannel();
+            try {
+                m_roMgmtServerProxy     = roDuplexChannelFactory.CreateChannel();
+            }
+            catch ( Exception e ) when ( e is EndpointNotFoundException || e is System.Net.Sockets.SocketException ) {
+                // On Mono the channel connects here, so a service that is not running shows up now.
+                HandleException( e, 0 );
+                throw Exceptions.CMgmtException.Create( LtfsMgmtRes.Properties.MessageResources.LTFS60234E, e );
+            }
 
             System.ServiceModel.IClientChannel            roChannel;
             roChannel = m_roMgmtServerProxy as System.ServiceModel.IClientChannel;
@@ -113,7 +120,14 @@ namespace LtfsMgmtLib.Requester {
                     System.ServiceModel.IClientChannel            roChannel;
                     roChannel = m_roMgmtServerProxy as System.ServiceModel.IClientChannel;
 
-                    roChannel.Dispose();
+                    // Mono's TCP transport never completes the closing handshake of a duplex
+                    // session, so there the channel is cut instead.
+                    if ( LtfsMgmtLib.Server.CMgmtServer.IsMono ) {
+                        roChannel.Abort();
+                    }
+                    else {
+                        roChannel.Dispose();
+                    }
                 }
                 catch ( Exception e ) {
                     HandleException( e, 0 );

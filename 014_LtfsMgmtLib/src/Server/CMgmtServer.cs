@@ -56,8 +56,39 @@ namespace LtfsMgmtLib.Server
         {
             get
             {
+                if (IsMono)
+                {
+                    Dictionary<string, object> roRegValMap = CMisc.GetRegistryValues(sm_roDefTcpPortMap, InternalResources.REGKEY_LTFS_Management);
+                    return string.Format("net.tcp://localhost:{0}/MgmtServer", roRegValMap[sm_strRegValNetTcpPort]);
+                }
                 return "net.pipe://WinLTFS/MgmtServer";
             }
+        }
+
+        /// <summary>
+        /// Mono's WCF has no duplex transport over named pipes; there the service and its
+        /// requesters talk over TCP on this machine instead.
+        /// </summary>
+        internal static bool IsMono
+        {
+            get { return !ReferenceEquals(Type.GetType("Mono.Runtime"), null); }
+        }
+
+        private const string sm_strRegValNetTcpPort = "NetTcpPort";
+        private static Dictionary<string, object> sm_roDefTcpPortMap = new Dictionary<string, object>() {
+            {sm_strRegValNetTcpPort, 48734},
+        };
+
+        /// <summary>
+        /// The binding of the service and of its requesters.
+        /// </summary>
+        public static System.ServiceModel.Channels.Binding CreateBinding()
+        {
+            if (IsMono)
+            {
+                return new NetTcpBinding(SecurityMode.None);
+            }
+            return new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
         }
 
         public static string ServerEndpoint
@@ -103,7 +134,7 @@ namespace LtfsMgmtLib.Server
             sm_roMgmtState.Initialize();
             Type roType = typeof(CMgmtServer);
             sm_roServiceHost =new ServiceHost(roType, new Uri(CMgmtServer.ServerBaseUri));
-            NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+            System.ServiceModel.Channels.Binding binding = CreateBinding();
             Dictionary<string, object> roRegValMap = CMisc.GetRegistryValues(sm_roDefRegValMap, InternalResources.REGKEY_LTFS_Management);
             binding.OpenTimeout = (TimeSpan)roRegValMap[InternalResources.REGVAL_ServerOpenTimeout];
             binding.CloseTimeout = (TimeSpan)roRegValMap[InternalResources.REGVAL_ServerCloseTimeout];
