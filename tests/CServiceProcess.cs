@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using LtfsMgmtLib.Requester;
@@ -67,8 +68,24 @@ namespace LtfsTests
             }
         }
 
+        /// <summary>Stops the service and the LTFS programs it started, which would outlive it.</summary>
         public void Dispose()
         {
+            foreach (string strStat in Directory.GetDirectories("/proc").Select(d => Path.Combine(d, "stat")).Where(File.Exists))
+            {
+                try
+                {
+                    string[] astrFields = File.ReadAllText(strStat).Split(')')[1].Split(' ');
+                    if (int.Parse(astrFields[2]) == m_roProcess.Id)
+                    {
+                        Process.GetProcessById(int.Parse(Path.GetFileName(Path.GetDirectoryName(strStat)))).Kill();
+                    }
+                }
+                catch (Exception)
+                {
+                    // the process ended meanwhile
+                }
+            }
             m_roProcess.Kill();
             m_roProcess.WaitForExit();
         }

@@ -1,6 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;
 using LtfsMgmtLib.Requester;
@@ -30,8 +30,8 @@ namespace LtfsTests
                 var roAssigned = CServiceProcess.Send(roRequester, new CConfigureRequest(new[] { roDrive }));
                 Assert.Equal("G", roAssigned.DeviceList.Single(d => d.DottedScsiNotation == "0.0.1.0").DriveLetter);
                 int nPID;
-                Assert.True(new CLtfsSeDevice().FindLtfsProcess("G", out nPID));
-                Process roLtfs = Process.GetProcessById(nPID);
+                // The service returns once it started the program, which may not have its own command line yet.
+                Assert.True(SpinWait.SpinUntil(() => new CLtfsSeDevice().FindLtfsProcess("G", out nPID), 5000));
 
                 var roCheck = new CCheckRequest();
                 roCheck.DriveLetter = "Q";
@@ -40,7 +40,7 @@ namespace LtfsTests
 
                 roDrive.DriveLetter = "";
                 CServiceProcess.Send(roRequester, new CConfigureRequest(new[] { roDrive }));
-                Assert.True(roLtfs.WaitForExit(10000));
+                Assert.True(SpinWait.SpinUntil(() => !new CLtfsSeDevice().FindLtfsProcess("G", out nPID), 10000));
                 roRequester.Close();
             }
         }

@@ -178,29 +178,29 @@ namespace LtfsApi10 {
 		static internal IList<EMethodCode> GetAvailableMethods(EDriveState eState) {
 			List<EMethodCode> roMethList;
 			switch (eState) {
-				case LtfsMgmtLib.Base.EDriveState.DS_INIT_REQUIRED:		//// VOLUME_UNKNOWN
-				case LtfsMgmtLib.Base.EDriveState.DS_UNCONFIGURED:	//// VOLUME_UNKNOWN
+				case LtfsMgmtLib.Base.EDriveState.NO_LTFS_MEDIA:		//// VOLUME_UNKNOWN
+				case LtfsMgmtLib.Base.EDriveState.RESET:	//// VOLUME_UNKNOWN
 					roMethList = new List<EMethodCode>() { EMethodCode.Assign, EMethodCode.Unassign };
 					break;
-				case LtfsMgmtLib.Base.EDriveState.DS_REMOUNT:	// VOLUME_REMOUNT
+				case LtfsMgmtLib.Base.EDriveState.NO_MEDIA:	// VOLUME_REMOUNT
 					roMethList = new List<EMethodCode>() { EMethodCode.Assign, EMethodCode.Load, EMethodCode.Unassign };
 					break;
-				case LtfsMgmtLib.Base.EDriveState.DS_UNMOUNTED:	// VOLUME_UNMOUNTED
+				case LtfsMgmtLib.Base.EDriveState.MEDIA_LOADING:	// VOLUME_UNMOUNTED
 					roMethList = new List<EMethodCode>() { EMethodCode.Eject };
 					break;
-				case LtfsMgmtLib.Base.EDriveState.DS_NOT_READY:
-				case LtfsMgmtLib.Base.EDriveState.DS_ERROR:
+				case LtfsMgmtLib.Base.EDriveState.LTFS_MEDIA:
+				case LtfsMgmtLib.Base.EDriveState.LTFS_INCONSISTENT:
 					roMethList = new List<EMethodCode>() { EMethodCode.Check, EMethodCode.Eject, EMethodCode.Format, EMethodCode.Unformat, EMethodCode.PrepareRollback };
 					break;
-				case LtfsMgmtLib.Base.EDriveState.DS_READONLY:	// reason:cart-disabled
-				case LtfsMgmtLib.Base.EDriveState.DS_MOUNTED:	// reason:mounted
+				case LtfsMgmtLib.Base.EDriveState.LTFS_READ_ONLY:	// reason:cart-disabled
+				case LtfsMgmtLib.Base.EDriveState.LTFS_WRITE_PROTECTED:	// reason:mounted
 					roMethList = new List<EMethodCode>() { EMethodCode.Eject };
 					break;
-				case LtfsMgmtLib.Base.EDriveState.DS_INITIALIZING:	// reason:format or unformat in progress
+				case LtfsMgmtLib.Base.EDriveState.LTFS_UNFORMATTED:	// reason:format or unformat in progress
 					roMethList = new List<EMethodCode>() { EMethodCode.Eject, EMethodCode.Format, EMethodCode.Unformat };
 					break;
-				case LtfsMgmtLib.Base.EDriveState.DS_NOT_ASSIGNED:	// reason:Drive Letter not assigned
-				case LtfsMgmtLib.Base.EDriveState.DS_NOT_EXIST:		// reason:DRIVE not found
+				case LtfsMgmtLib.Base.EDriveState.UNKNOWN:	// reason:Drive Letter not assigned
+				case LtfsMgmtLib.Base.EDriveState.MEDIA_EJECTING:		// reason:DRIVE not found
 				default:
 					roMethList = new List<EMethodCode>();
 					break;
@@ -356,7 +356,7 @@ namespace LtfsApi10 {
 						bool flgResult = roMgmtAsyncResult.SetProcessed();
 						Logger.Trace_Debug("Returned from SetProcessed() rc={0}", flgResult);
 					}
-				} while (eProgress != CMgmtRequest.EProgress.Completed);
+				} while (eProgress != CMgmtRequest.EProgress.DONE);
 
 				roFetchedRequest = roMgmtAsyncResult.RequestState.RequestResult;
 			}
@@ -810,7 +810,7 @@ namespace LtfsApi10 {
 			}
 			catch (Exception exc) {
 				HandleException(exc);
-				string strKey = CMgmtException.GetDataKeyName(CMgmtException.EDataKey.ext_exit_code);
+				string strKey = CMgmtException.GetDataKeyName(CMgmtException.EDataKey.ExitCode);
 				if (exc.Data.Contains(strKey)) {
 					try {
 						nRc = Convert.ToInt32( exc.Data[strKey] );

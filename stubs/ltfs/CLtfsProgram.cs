@@ -40,8 +40,8 @@ namespace LtfsStandIn
                 return 1;
             }
 
-            bool flgMounted = MountSe(strDevice, strLetter);
-            Serve(strLetter, (nMode, nPurpose) =>
+            bool flgMounted = false;
+            Serve(strLetter, () => flgMounted = MountSe(strDevice, strLetter), (nMode, nPurpose) =>
             {
                 CState roCartridge = LoadedCartridge(strDevice);
                 if (nMode == MOUNT)
@@ -148,8 +148,7 @@ namespace LtfsStandIn
                 Console.Error.WriteLine("LTFS12009E Cannot open the library device {0}", strDevice);
                 return 2;
             }
-            Console.WriteLine("LTFS14000I Library device {0} opened, waiting for the mount request", strDevice);
-            Serve(strLetter, (nMode, nPurpose) =>
+            Serve(strLetter, () => Console.WriteLine("LTFS14000I Library device {0} opened, waiting for the mount request", strDevice), (nMode, nPurpose) =>
             {
                 if (nMode == MOUNT)
                 {
@@ -167,9 +166,10 @@ namespace LtfsStandIn
         //------------------------------------------------------------
         // Pipe
         //------------------------------------------------------------
-        /// <summary>Answers requests on the letter's pipe until a Terminate request.</summary>
-        private static void Serve(string strLetter, DHandleRequest dlgHandle)
+        /// <summary>Answers requests on the letter's pipe until a Terminate request; dlgReady runs once the pipe takes clients.</summary>
+        private static void Serve(string strLetter, Action dlgReady, DHandleRequest dlgHandle)
         {
+            WhenListening(strLetter, dlgReady);
             int nMode = 0;
             while (nMode != TERMINATE)
             {
@@ -185,8 +185,30 @@ namespace LtfsStandIn
                 {
                     Thread.Sleep(100);
                 }
-                roPipe.Close();
+                if (nMode == TERMINATE)
+                {
+                    roPipe.Close();
+                }
+                else
+                {
+                    // The next instance listens before this one closes, so the pipe's name does
+                    // not vanish between two requests, as with a server that keeps an instance ready.
+                    WhenListening(strLetter, roPipe.Close);
+                }
             }
+        }
+
+        /// <summary>Runs dlgAction on another thread once an instance of the letter's pipe takes clients.</summary>
+        private static void WhenListening(string strLetter, Action dlgAction)
+        {
+            new Thread(() =>
+            {
+                while (!NamedPipe.IsAvailable(sm_strPipePrefix + strLetter))
+                {
+                    Thread.Sleep(10);
+                }
+                dlgAction();
+            }) { IsBackground = true }.Start();
         }
 
         private static byte[] Reply(int nRet, int nMedia, uint nError, string strDevice, string strUUID)

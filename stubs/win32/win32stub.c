@@ -532,9 +532,10 @@ int CloseHandle(intptr_t h)
         return fail(ERROR_INVALID_HANDLE);
     }
     if (e->kind != MAILSLOT_CLIENT) {
-        if (e->owns_path && stat(e->path, &st) == 0 && st.st_ino == e->ino)
-            unlink(e->path);
         close(e->fd);
+        /* A reused inode number may already name the next instance's socket: one that listens stays. */
+        if (e->owns_path && stat(e->path, &st) == 0 && st.st_ino == e->ino && !is_listening(e->path))
+            unlink(e->path);
         e->kind = FREE;
     }
     pthread_mutex_unlock(&lock);

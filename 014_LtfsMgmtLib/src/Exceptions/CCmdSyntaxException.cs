@@ -13,6 +13,14 @@ using LtfsMgmtRes.Properties;
 namespace LtfsMgmtLib.Exceptions
 {
     /// <summary>
+    /// Which command-line syntax check failed.
+    /// </summary>
+    public enum ECmdLineMsgCode
+    {
+        SYNTAX_FORMAT_PARAMS_INVALID
+    }
+
+    /// <summary>
     /// Exception class to indicate LTFS Management Library
     /// </summary>
     public class CCmdSyntaxException : CMgmtException
@@ -72,6 +80,18 @@ namespace LtfsMgmtLib.Exceptions
             roEx.SetDataByStackFrame(nSkipStackFrame + 1);
 
             return roEx;
+        }
+
+        /// <summary>
+        /// Create Exception object for the failed syntax check.
+        /// </summary>
+        /// <param name="eCode">The syntax check that failed.</param>
+        /// <param name="nSkipStackFrame">Stack depth to skip.</param>
+        /// <remarks>Message LTFS60237E.</remarks>
+        /// <returns>CCmdSyntaxException object.</returns>
+        public static CCmdSyntaxException Create(ECmdLineMsgCode eCode, Int32 nSkipStackFrame = 1)
+        {
+            return Create(nSkipStackFrame + 1);
         }
     }
 }
