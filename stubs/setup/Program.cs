@@ -85,8 +85,12 @@ namespace LtfsStubSetup
 
             string strManagement = sm_strLtfs + @"\Management";
             SetValue(strManagement, "NetTcpPort", nPort);
+            SetValue(strManagement, "RequesterOpenTimeout", "00:00:10");
             SetValue(strManagement, "RequesterReceiveTimeout", "00:05:00");
             SetValue(strManagement, "RequesterOperationTimeout", "00:05:00");
+
+            // A fresh machine: the service's device table holds no letters and no states yet.
+            Registry.LocalMachine.DeleteSubKeyTree(sm_strLtfsMgr.Substring(sm_strLtfsMgr.IndexOf('\\') + 1) + @"\DeviceTable", false);
 
             string strLog = sm_strLtfsMgr + @"\Log";
             SetValue(strLog, "LogFileName", Path.Combine(strState, "log", "ltfs.csv"));

@@ -109,7 +109,8 @@ static void socket_address(const char *path, struct sockaddr_un *addr)
     strncpy(addr->sun_path, path, sizeof(addr->sun_path) - 1);
 }
 
-/* True when a socket is listening on the path (flag __SO_ACCEPTCON in /proc/net/unix). */
+/* True when a socket is listening on the path (flag __SO_ACCEPTCON in /proc/net/unix), where it
+   shows under the temporary name it was bound to (see bind_server). */
 static int is_listening(const char *path)
 {
     FILE *f = fopen("/proc/net/unix", "r");
@@ -122,7 +123,8 @@ static int is_listening(const char *path)
         unsigned long flags;
         char sock_path[256] = "";
         if (sscanf(line, "%*s %*s %*s %lx %*s %*s %*s %255s", &flags, sock_path) == 2)
-            found = (flags & 0x10000) && strcmp(sock_path, path) == 0;
+            found = (flags & 0x10000) && strncmp(sock_path, path, strlen(path)) == 0
+                    && (sock_path[strlen(path)] == '\0' || sock_path[strlen(path)] == '~');
     }
     fclose(f);
     return found;
@@ -158,34 +160,39 @@ static struct handle *get_handle(intptr_t h)
     return &handles[i];
 }
 
-/* A server socket bound to its path; a stale socket file left by a dead server is replaced. */
+/*
+ * A server socket under its path. It is bound under a temporary name beside the path and renamed
+ * over it, so a stale socket file left by a finished or dead server is replaced without the name
+ * ever going missing for a client, as a Windows pipe name stays while its server has an instance.
+ */
 static int bind_server(int type, const char *path, ino_t *ino)
 {
+    static int count;
     struct sockaddr_un addr;
     struct stat st;
-    int fd = socket(AF_UNIX, type | SOCK_CLOEXEC, 0);
+    char temp[sizeof(addr.sun_path)];
+    int fd;
 
-    if (fd < 0)
-        return -1;
-    socket_address(path, &addr);
-    if (bind(fd, (struct sockaddr *)&addr, sizeof(addr)) != 0 && errno == EADDRINUSE) {
-        int probe = socket(AF_UNIX, type | SOCK_CLOEXEC, 0);
-        int alive = (type == SOCK_DGRAM) ? connect(probe, (struct sockaddr *)&addr, sizeof(addr)) == 0
-                                         : is_listening(path);
+    if (stat(path, &st) == 0) {
+        int probe = socket(AF_UNIX, type | SOCK_CLOEXEC, 0), alive;
+        socket_address(path, &addr);
+        alive = (type == SOCK_DGRAM) ? connect(probe, (struct sockaddr *)&addr, sizeof(addr)) == 0 : is_listening(path);
         close(probe);
         if (alive) {
-            close(fd);
             errno = (type == SOCK_DGRAM) ? ERROR_ALREADY_EXISTS : ERROR_PIPE_BUSY;
             return -1;
         }
-        unlink(path);
-        if (bind(fd, (struct sockaddr *)&addr, sizeof(addr)) != 0) {
-            close(fd);
-            errno = ERROR_PIPE_BUSY;
-            return -1;
-        }
     }
-    if (type == SOCK_SEQPACKET && listen(fd, 8) != 0) {
+    if ((size_t)snprintf(temp, sizeof(temp), "%s~%d.%d", path, (int)getpid(), __sync_fetch_and_add(&count, 1)) >= sizeof(temp)) {
+        errno = ERROR_FILENAME_EXCED_RANGE;
+        return -1;
+    }
+    if ((fd = socket(AF_UNIX, type | SOCK_CLOEXEC, 0)) < 0)
+        return -1;
+    socket_address(temp, &addr);
+    if (bind(fd, (struct sockaddr *)&addr, sizeof(addr)) != 0
+        || (type == SOCK_SEQPACKET && listen(fd, 8) != 0) || rename(temp, path) != 0) {
+        unlink(temp);
         close(fd);
         errno = ERROR_PIPE_BUSY;
         return -1;

@@ -91,6 +91,25 @@ namespace LtfsMgmtLib.Requester {
 
             try {
                 m_roMgmtServerProxy     = roDuplexChannelFactory.CreateChannel();
+
+                // Mono's TCP listener now and then drops a connection it has accepted, and the
+                // channel then waits for the service's answer for ever. There the channel is
+                // opened here within the open timeout, and made anew, with its factory, when it does not open.
+                for ( int nTry = 1; LtfsMgmtLib.Server.CMgmtServer.IsMono; nTry++ ) {
+                    System.ServiceModel.IClientChannel roOpening = (System.ServiceModel.IClientChannel)m_roMgmtServerProxy;
+                    System.Threading.Tasks.Task roOpen = System.Threading.Tasks.Task.Run( () => roOpening.Open() );
+                    if ( ((IAsyncResult)roOpen).AsyncWaitHandle.WaitOne( roBinding.OpenTimeout ) ) {
+                        roOpen.GetAwaiter().GetResult();
+                        break;
+                    }
+                    roOpening.Abort();      // this also ends the factory's inner channel factory
+                    if ( nTry == 3 ) {
+                        throw new EndpointNotFoundException( LtfsMgmtRes.Properties.MessageResources.LTFS60234E );
+                    }
+                    roDuplexChannelFactory = new System.ServiceModel.DuplexChannelFactory<LtfsMgmtLib.Server.IMgmtServer>(
+                        this, roBinding, new System.ServiceModel.EndpointAddress( LtfsMgmtLib.Server.CMgmtServer.ServerUri ) );
+                    m_roMgmtServerProxy = roDuplexChannelFactory.CreateChannel();
+                }
             }
             catch ( Exception e ) when ( e is EndpointNotFoundException || e is System.Net.Sockets.SocketException ) {
                 // On Mono the channel connects here, so a service that is not running shows up now.
