@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using LtfsApi10;
 using LtfsCmdAssign;
+using LtfsCmdLeDrives;
+using LtfsCmdLeMount;
+using LtfsCmdLeUnmount;
 using LtfsCmdLib;
 using LtfsCmdRollback;
 using LtfsCmdUnassign;
@@ -11,7 +14,7 @@ using Xunit;
 namespace LtfsTests
 {
     /// <summary>
-    /// The SE commands run as their programs run them, through Run, against the service.
+    /// The SE and LE commands run as their programs run them, through Run, against the service.
     /// </summary>
     public class CommandTests
     {
@@ -110,6 +113,33 @@ namespace LtfsTests
                 Assert.Equal(0, Run(new CUnformatCmd(), out strPrinted, "-E", "-LW", "H"));
                 Assert.Equal("Result:" + Environment.NewLine + "The medium TAPE02 was unformatted with a long wipe" + Environment.NewLine, strPrinted);
                 Assert.Equal(0, Run(new CUnassignCmd(), out strPrinted, "H"));          // ejected
+            }
+        }
+
+        [Fact]
+        public void LeDrivesMountAndUnmount_RelayTheLtfsProgram_HelpAndNotALetter()
+        {
+            using (new CServiceProcess("LE"))
+            {
+                string strPrinted;
+                Assert.Equal(60237, Run(new CLeDrivesCmd(), out strPrinted, "X"));
+                Assert.Equal(0, Run(new CLeMountCmd(), out strPrinted, "-h"));
+                Assert.Contains("changer_devname=<host.bus.target.lun>  library device (default: 0.0.5.0)", strPrinted);
+                Assert.Equal(0, Run(new CLeMountCmd(), out strPrinted, "-o", "changer_devname=0.0.6.0", "GG"));
+                Assert.StartsWith("LTFS60238E GG is not a drive letter." + Environment.NewLine + "usage:", strPrinted);
+
+                Assert.Equal(0, Run(new CLeMountCmd(), out strPrinted, "-o", "changer_devname=0.0.6.0", "h"));
+                Assert.Contains("LTFS14111I Volume of 0.0.6.0 mounted on H", strPrinted);
+                Assert.Equal(0, Run(new CLeMountCmd(), out strPrinted, "G"));                 // the program's default device
+                Assert.Equal(60244, Run(new CLeMountCmd(), out strPrinted, "-o", "changer_devname=0.0.6.0", "J"));
+                Assert.Equal(0, Run(new CLeDrivesCmd(), out strPrinted));
+                Assert.Contains("G      0.0.5.0          LIB0000001", strPrinted);
+                Assert.Contains("H      0.0.6.0          LIB0000002", strPrinted);
+
+                Assert.Equal(60232, Run(new CLeUnmountCmd(), out strPrinted, "Q"));
+                Assert.Equal(0, Run(new CLeUnmountCmd(), out strPrinted, "H"));
+                Assert.Equal("LTFS14112I Volume of 0.0.6.0 unmounted from H" + Environment.NewLine, strPrinted);
+                Assert.Equal(0, Run(new CLeUnmountCmd(), out strPrinted, "G"));
             }
         }
     }

@@ -228,6 +228,9 @@ namespace LtfsCmdLeMount
             //       0. show device list
             if (m_isLeExeHelpOptInArgs || string.IsNullOrEmpty(m_strDriveLetter) || string.IsNullOrEmpty(m_strDriveAddress))
             {
+                if (!m_isLeExeHelpOptInArgs) {
+                    ArgErrMsgs.ForEach(Console.Error.WriteLine); // why there is nothing to mount
+                }
                 m_flgWriteOutput=true; // write output inside of callback function
                 m_flgGetDefaultDevByHelp=false; // not perform get a default device
                 m_isRequestingHelp=true; // force output when exception
@@ -264,7 +267,7 @@ namespace LtfsCmdLeMount
 
             switch (eProgress)
             {
-                case CMgmtRequest.EProgress.InformAbandonedMessages:
+                case CMgmtRequest.EProgress.STATUS_MESSAGE:
                     string[] astrStatMethods = roEventArgs.MgmtProgress.StatusMessage;
                     if (! ReferenceEquals(astrStatMethods, null)) {
                         foreach(string strLine in astrStatMethods) {

@@ -54,7 +54,7 @@ namespace LtfsCmdLeUnmount
             var eMgmtProgressCode = roEventArgs.MgmtProgress.Progress;
             switch (eMgmtProgressCode)
             {
-                case CMgmtRequest.EProgress.Finish:
+                case CMgmtRequest.EProgress.STATUS_MESSAGE:
                     statusMessages = roEventArgs.MgmtProgress.StatusMessage;
                     if (ReferenceEquals(statusMessages, null) == false)
                     {

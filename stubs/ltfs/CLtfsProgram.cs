@@ -141,8 +141,8 @@ namespace LtfsStandIn
                 return 0;
             }
 
-            string strDevice = astrArgs.Where(s => s.StartsWith("changer_devname=")).Select(s => s.Substring("changer_devname=".Length)).FirstOrDefault();
-            string strLetter = astrArgs.LastOrDefault();
+            string strDevice = astrArgs.Where(s => s.StartsWith("changer_devname=")).Select(s => s.Substring("changer_devname=".Length)).FirstOrDefault() ?? astrDevices.FirstOrDefault();
+            string strLetter = (astrArgs.LastOrDefault() ?? "").ToUpper();      // a drive letter in either case
             if (strDevice == null || !astrDevices.Contains(strDevice))
             {
                 Console.Error.WriteLine("LTFS12009E Cannot open the library device {0}", strDevice);
@@ -153,6 +153,7 @@ namespace LtfsStandIn
                 if (nMode == MOUNT)
                 {
                     Console.WriteLine("LTFS14111I Volume of {0} mounted on {1}", strDevice, strLetter);
+                    Console.Error.WriteLine("LTFS14113I Drive {0} is ready", strLetter);
                 }
                 else if (nMode == TERMINATE)
                 {

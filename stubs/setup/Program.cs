@@ -73,10 +73,11 @@ namespace LtfsStubSetup
             SetValue(strMain, "WorkDirectory", Path.Combine(strState, "work"));
             SetValue(strMain, "WorkingDirectory", strState);
             SetValue(strMain, "Backend", "scsilib");
-            // what the LE program prints: ready for the mount request, mount failed, mounted, unmounted
+            // what the LE program prints: ready for the mount request, mount failed, mounted (on both streams), unmounted
             SetValue(strMain, "LtfsLeExeMountStdoutMount", new[] { "waiting for the mount request" });
             SetValue(strMain, "LtfsLeExeMountStdoutUnmount", new[] { "Mount failed" });
             SetValue(strMain, "LtfsLeExeMountStdoutTerminate", new[] { "mounted on [A-Z]$" });
+            SetValue(strMain, "LtfsLeExeMountStderrTerminate", new[] { "is ready$" });
             SetValue(strMain, "LtfsLeExeUnmountStdoutTerminate", new[] { "unmounted from [A-Z]$" });
 
             string strPanels = sm_strLtfs + @"\Panels";

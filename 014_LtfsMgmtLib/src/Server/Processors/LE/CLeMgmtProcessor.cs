@@ -103,7 +103,8 @@ namespace LtfsMgmtLib.Server.Processors.LE
 					// handle buffering
 					lock(m_roOutputBufferLock) {
 						if(fIsFilterInMatched && !fIsFilterOutMatched) {
-							m_roOutputBuffer.Add(roOutput.Data);
+							// a line of the error stream is marked, so the client prints it as an error
+							m_roOutputBuffer.Add((roState.OutputType == COutputReceivingState.EOutputType.STDERR) ? CMgmtRequest.MakeErrorStatusMessage(roOutput.Data) : roOutput.Data);
 						}
 						// With the constructor's default size of 1, every kept line is posted on
 						// its own; with a size of 3, lines go out in groups of three.
