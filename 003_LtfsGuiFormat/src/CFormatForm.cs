@@ -176,17 +176,17 @@ namespace LtfsGuiFormat
 				{
 				// The result lines are copied before the wait dialog is closed with true, because
 				// the completion message built after the wait returns reads m_roResultList.
-				case CMgmtRequest.EProgress.completed:
+				case CMgmtRequest.EProgress.DONE:
 					m_roResultList = roRequest.ResultList;
 					CloseWaitForm( true );
 					break;
 
-				case CMgmtRequest.EProgress.unmounting:
+				case CMgmtRequest.EProgress.MEDIUM_UNMOUNTING:
 					roState.StatusField = StringResources.formWait_Unmounting_Status;
 					SetWaitFormState( roState );
 					break;
 
-				case CMgmtRequest.EProgress.formatting:
+				case CMgmtRequest.EProgress.FORMAT_FORMATTING:
 					// The formatting status inserts the request's FormatArg into the resource text
 					// through string.Format. Progress values not listed in this switch change
 					// nothing.
@@ -194,12 +194,12 @@ namespace LtfsGuiFormat
 					SetWaitFormState( roState );
 					break;
 
-				case CMgmtRequest.EProgress.mounting:
+				case CMgmtRequest.EProgress.MEDIUM_MOUNTING:
 					roState.StatusField = StringResources.formWait_Mounting_Status;
 					SetWaitFormState( roState );
 					break;
 
-				case CMgmtRequest.EProgress.ejecting:
+				case CMgmtRequest.EProgress.MEDIUM_EJECTING:
 					roState.StatusField = StringResources.formWait_Ejecting_Status;
 					SetWaitFormState( roState );
 					break;

@@ -183,7 +183,7 @@ namespace LtfsGuiCheck
                     // The result list, status and time stamp are stored before the wait form is
                     // closed, because the load handler reads them as soon as ShowModalWaitForm
                     // returns true.
-                    case CMgmtRequest.EProgress.Normal_End:
+                    case CMgmtRequest.EProgress.DONE:
 						// Checkが完了
                         m_roCheckResultList = roLtfsCheckRequest.ResultList;
                         m_eCheckStatus = roLtfsCheckRequest.CheckStatus;
@@ -191,19 +191,19 @@ namespace LtfsGuiCheck
 						CloseWaitForm(true);
 						break;
 
-                    case CMgmtRequest.EProgress.Unmounting_LTFS_Drive:
+                    case CMgmtRequest.EProgress.MEDIUM_UNMOUNTING:
 						//Unmout中
 						roWaitState.StatusField = LtfsMgmtRes.Properties.StringResources.formWait_Unmounting_Status;
 						SetWaitFormState(roWaitState);
 						break;
 
-                    case CMgmtRequest.EProgress.Check:
+                    case CMgmtRequest.EProgress.CHECK_CHECKING:
                         // check中
                         roWaitState.StatusField = String.Format(LtfsMgmtRes.Properties.StringResources.formWait_Check_Checking_Status, roLtfsCheckRequest.CheckArg);
                         SetWaitFormState(roWaitState);
                         break;
 
-                    case CMgmtRequest.EProgress.Mounting_LTFS_Drive:
+                    case CMgmtRequest.EProgress.MEDIUM_MOUNTING:
 						//mount中
 						roWaitState.StatusField = LtfsMgmtRes.Properties.StringResources.formWait_Mounting_Status;
 						SetWaitFormState(roWaitState);
@@ -231,7 +231,7 @@ namespace LtfsGuiCheck
 
 				switch (roRequestResult.Progress)
 				{
-                    case CMgmtRequest.EProgress.Normal_End:
+                    case CMgmtRequest.EProgress.DONE:
 						// 完了
 						CloseWaitForm(true);
                         // The wait form is closed before the device info is stored, so the stored
@@ -330,10 +330,10 @@ namespace LtfsGuiCheck
 
                 switch (m_eCheckStatus)
                 { 
-                    case ECheckStatus.ALLCONSISTENCY:
+                    case ECheckStatus.Consistent:
                         m_roTextBox1.Text = LtfsMgmtRes.Properties.StringResources.formCheck_Status_Consistent;
                         break;
-                    case ECheckStatus.REPAIR:
+                    case ECheckStatus.Repaired:
                         m_roTextBox1.Text = LtfsMgmtRes.Properties.StringResources.formCheck_Status_Repaired;
                         break;
                     // Any status other than consistent or repaired is shown as a failure.

@@ -35,14 +35,14 @@ namespace LtfsGuiRollback {
 
                 CWaitFormState roWaitState = GetWaitFormState();
                 switch (roRequestResult.Progress) {
-                    case CMgmtRequest.EProgress.COMPLETED:
+                    case CMgmtRequest.EProgress.DONE:
                         CloseWaitForm(true);
                         break;
                     case CMgmtRequest.EProgress.ROLLBACK_ROLLINGBACK:
                         roWaitState.StatusField = LtfsMgmtRes.Properties.StringResources.formWait_Rollback_Rollingback_Status;
                         SetWaitFormState(roWaitState);
                         break;
-                    case CMgmtRequest.EProgress.LTFS_MOUNTING:
+                    case CMgmtRequest.EProgress.MEDIUM_MOUNTING:
                         roWaitState.StatusField = LtfsMgmtRes.Properties.StringResources.formWait_Mounting_Status;
                         SetWaitFormState(roWaitState);
                         break;
@@ -64,10 +64,10 @@ namespace LtfsGuiRollback {
 
                 CWaitFormState roWaitState = GetWaitFormState();
                 switch (roRequestResult.Progress) {
-                    case CMgmtRequest.EProgress.COMPLETED:
+                    case CMgmtRequest.EProgress.DONE:
                         CloseWaitForm(true);
                         break;
-                    case CMgmtRequest.EProgress.LTFS_MOUNTING:
+                    case CMgmtRequest.EProgress.MEDIUM_MOUNTING:
                         roWaitState.StatusField = LtfsMgmtRes.Properties.StringResources.formWait_Mounting_Status;
                         SetWaitFormState(roWaitState);
                         break;
@@ -91,7 +91,7 @@ namespace LtfsGuiRollback {
 
                 CWaitFormState roWaitState = GetWaitFormState();
                 switch (roRequestResult.Progress) {
-                    case CMgmtRequest.EProgress.COMPLETED:
+                    case CMgmtRequest.EProgress.DONE:
                         // Cleared before refilling so a repeated COMPLETED report does not list
                         // the same points twice.
                         m_roRollbackPointBindingSource.Clear();
@@ -108,7 +108,7 @@ namespace LtfsGuiRollback {
                         }
                         CloseWaitForm(true);
                         break;
-                    case CMgmtRequest.EProgress.LTFS_UNMOUNTING:
+                    case CMgmtRequest.EProgress.MEDIUM_UNMOUNTING:
                         roWaitState.StatusField = LtfsMgmtRes.Properties.StringResources.formWait_Unmounting_Status;
                         SetWaitFormState(roWaitState);
                         break;
