@@ -244,13 +244,13 @@ namespace LtfsMgmtLib.Requester {
       // Force state invalidation
       //
       m_roWaitForm = new CWaitForm1(roWaitFormState);
+      m_isWaitFormSuccess = false;      // an earlier wait's result does not carry over
       m_roWaitForm.ShowDialog();
 
       m_roWaitForm.Dispose();
       m_roWaitForm = null;
 
-      // Returns whatever CloseWaitForm stored most recently. The flag is not reset before the
-      // dialog is shown.
+      // Returns what CloseWaitForm stored while this dialog was open, false when it was closed otherwise.
       return m_isWaitFormSuccess;
     }
 
