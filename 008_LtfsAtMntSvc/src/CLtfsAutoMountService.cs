@@ -16,7 +16,6 @@ using System.ComponentModel;
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Requester;
 using LtfsMgmtLib.Requests;
-using LtfsMgmtLib.Events;
 using LtfsMgmtLib.Exceptions;
 using LtfsMgmtRes.Properties;
 using LtfsMgmtLib.Properties;
@@ -122,14 +121,14 @@ namespace LtfsAtMntSvc
                     CGetDeviceListRequest roReq = new CGetDeviceListRequest();
                     roReq.RefreshDeviceMap = (flgRefreshMediaStateOnly == false);
                     roReq.RefreshMediaState = true;
-                    roReq.LogLevel = EMessageLevel.LOGLVL_DEBUG;
+                    roReq.LogLevel = EMessageLevel.DEBUG;
 
                     // The request is posted without blocking; completion is tracked through the
                     // returned result's wait handle and RequestState.
                     CMgmtAsyncResult roAsyncResult = (CMgmtAsyncResult)roRequester.PostRequest(roReq, null, null, false);
 
                     // Each pass waits up to the refresh timeout, rethrows any error the service
-                    // reported, and repeats while Progress is not yet PRGSTE_COMPLETED. The
+                    // reported, and repeats while Progress is not yet DONE. The
                     // timeout therefore limits each wait, not the whole request.
                     do
                     {
@@ -148,7 +147,7 @@ namespace LtfsAtMntSvc
 // Notes: Throw the given exception
                         roAsyncResult.RequestState.RequestResult.ThrowIfError();
                     }
-                    while (CMgmtRequest.EProgress.PRGSTE_COMPLETED != roAsyncResult.RequestState.RequestResult.Progress);
+                    while (CMgmtRequest.EProgress.DONE != roAsyncResult.RequestState.RequestResult.Progress);
 
 // Notes: Recv response to management service
                     roReq = (CGetDeviceListRequest)roAsyncResult.RequestState.RequestResult;
@@ -213,7 +212,7 @@ namespace LtfsAtMntSvc
 // Notes: Throw the given exception
                         roAsyncResult.RequestState.RequestResult.ThrowIfError();
                     }
-                    while (CMgmtRequest.EProgress.PRGSTE_COMPLETED != roAsyncResult.RequestState.RequestResult.Progress);
+                    while (CMgmtRequest.EProgress.DONE != roAsyncResult.RequestState.RequestResult.Progress);
 
                     Logger.LogMessage(MessageResources.LTFS60005I, string.Format("Loaded medium {0}", strDrvLetter));
                 }
@@ -377,10 +376,10 @@ namespace LtfsAtMntSvc
         private EMediaState GetPreviousMediaState(string strKey)
         {
             // Picks the state the tick compares the current media state with. A drive missing from
-            // the previous map counts as MDSTTE_NOT_MOUNTED; so does one that had no letter, whose
+            // the previous map counts as NO_MEDIA; so does one that had no letter, whose
             // letter changed, or whose AssignCount grew. Otherwise the previous map's MediaState
             // is returned. Example: previous AssignCount 3 on E, current AssignCount 4 on E gives
-            // MDSTTE_NOT_MOUNTED even if the previous state was mounted.
+            // NO_MEDIA even if the previous state was mounted.
             Logger.Trace_EnterFunction("key={0}", strKey);
 
             CLtfsDeviceInfo roPrvDevInf = null;
@@ -410,7 +409,7 @@ namespace LtfsAtMntSvc
             if (null == roPrvDevInf)
             {
 // Notes: Set the state of drive later than serive start as the initial
-                retVal = EMediaState.MDSTTE_NOT_MOUNTED;
+                retVal = EMediaState.NO_MEDIA;
             }
             else
             {
@@ -418,17 +417,17 @@ namespace LtfsAtMntSvc
 
                 if (false == roPrvDevInf.IsDriveLetterAssigned)
                 {
-                    retVal = EMediaState.MDSTTE_NOT_MOUNTED;
+                    retVal = EMediaState.NO_MEDIA;
                 }
                 else if (0 < strCurDriveLetter.Length && false == roPrvDevInf.DriveLetter.Equals(strCurDriveLetter))
                 {
 // Notes: Check drive letter, is the same as prv
-                    retVal = EMediaState.MDSTTE_NOT_MOUNTED;
+                    retVal = EMediaState.NO_MEDIA;
                 }
                 else if (roPrvDevInf.AssignCount < nCurAssignCount)
                 {
 // Notes: Check assigned count, is the same as prv
-                    retVal = EMediaState.MDSTTE_NOT_MOUNTED;
+                    retVal = EMediaState.NO_MEDIA;
                 }
                 else
                 {
@@ -491,9 +490,10 @@ namespace LtfsAtMntSvc
 
                             Logger.Trace_Debug("roCurDevInf={0}", roCurDevInf.ToString());
 
-                            // Only drives that have a drive letter and a DriveState of
-                            // TAKEMASTERSHIP are compared; all others are passed over silently.
-                            if (roCurDevInf.IsDriveLetterAssigned && roCurDevInf.DriveState == EDriveState.TAKEMASTERSHIP)
+                            // Only drives that have a drive letter and whose LTFS program holds no
+                            // medium (DriveState NO_MEDIA, where the server asks the drive library
+                            // for the media state) are compared; all others are passed over silently.
+                            if (roCurDevInf.IsDriveLetterAssigned && roCurDevInf.DriveState == EDriveState.NO_MEDIA)
                             {
                                 EMediaState currentState = roCurDevInf.MediaState;
                                 EMediaState previousState = GetPreviousMediaState(strKey);
@@ -503,25 +503,26 @@ namespace LtfsAtMntSvc
                                 }
 
                                 bool isNeededToMount = false;
-                                // LOADED always asks for a mount. INSERTED asks for one only when
-                                // the previous state was MOUNTED, NOT_MOUNTED or UNKNOWN. For
-                                // example, a newly attached drive reporting INSERTED gets
-                                // NOT_MOUNTED as its previous state and is mounted. Every other
+                                // LOAD (an LTFS cartridge is loaded) always asks for a mount.
+                                // NEED_INIT (a cartridge that needs formatting) asks for one only
+                                // when the previous state was LOAD, NO_MEDIA or UNKNOWN. For
+                                // example, a newly attached drive reporting NEED_INIT gets
+                                // NO_MEDIA as its previous state and is mounted. Every other
                                 // current state leaves isNeededToMount false.
                                 switch (currentState)
                                 {
-                                case EMediaState.MDSTTE_LOADED:
+                                case EMediaState.LOAD:
                                     isNeededToMount = true;
                                     break;
-                                case EMediaState.MDSTTE_INSERTED:
+                                case EMediaState.NEED_INIT:
                                     switch (previousState)
                                     {
-                                    case EMediaState.MDSTTE_MOUNTED:
-                                    case EMediaState.MDSTTE_NOT_MOUNTED:
+                                    case EMediaState.LOAD:
+                                    case EMediaState.NO_MEDIA:
                                         isNeededToMount = true;
                                         break;
                                     default:
-                                        isNeededToMount = (previousState == EMediaState.MDSTTE_UNKNOWN);
+                                        isNeededToMount = (previousState == EMediaState.UNKNOWN);
                                         break;
                                     }
                                     break;

@@ -57,7 +57,7 @@ static int read_entries(const char *kind, const char *name, struct entries *e)
     FILE *f;
 
     e->count = 0;
-    if (name == NULL || strchr(name, '/') != NULL)
+    if (name == NULL || *name == '\0' || strchr(name, '/') != NULL)
         return 0;
     state_path(path, sizeof(path), kind, name);
     if ((f = fopen(path, "r")) == NULL)

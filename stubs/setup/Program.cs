@@ -90,6 +90,11 @@ namespace LtfsStubSetup
             SetValue(strManagement, "RequesterReceiveTimeout", "00:05:00");
             SetValue(strManagement, "RequesterOperationTimeout", "00:05:00");
 
+            // The auto-mount service: no start delay, a look for loaded cartridges every second.
+            string strAtMntParameters = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\LtfsAtMntSvc\Parameters";
+            SetValue(strAtMntParameters, "DelayOnServiceStart", "00:00:00");
+            SetValue(strAtMntParameters, "MediaInsertionCheckInterval", "00:00:01");
+
             // A fresh machine: the service's device table holds no letters and no states yet.
             Registry.LocalMachine.DeleteSubKeyTree(sm_strLtfsMgr.Substring(sm_strLtfsMgr.IndexOf('\\') + 1) + @"\DeviceTable", false);
 
