@@ -33,7 +33,7 @@ namespace PanelCommon
         {
             dll_name = RegistryAccess.GetDriveInterface();
             LogReport.Send(60102, String.Format("dll = {0}", dll_name));
-            if (dll_name.CompareTo("ltfs\\libtapes-scsilib.dll") == 0)
+            if (dll_name.CompareTo("ltfs\\libtape-scsilib.dll") == 0)
             {
                 //Obtaining interfach data
                 IntPtr tape_dev_ptr;

@@ -85,7 +85,7 @@ namespace PanelCommon
 
             foreach (Process p in proces)
             {
-                p.Close();
+                p.Kill();
             }
         }
 

@@ -109,7 +109,7 @@ namespace PanelCommon
         {
             LogFile_Name = RegistryAccess.GetLogFileName();
             var extIndex = LogFile_Name.LastIndexOf('.');
-            var baseName = LogFile_Name.Substring(0, extIndex);
+            var baseName = (extIndex < 0) ? LogFile_Name : LogFile_Name.Substring(0, extIndex);
             InternalLogFile_Name = string.Format("{0}.txt", baseName);
         }
 

@@ -5,6 +5,7 @@
  *                          device: -o changer_devname=<h.b.t.l> ... <letter>
  *   LtfsFormatStandIn.exe  format tool: format, or unformat with --wipe
  *   LtfsCheckStandIn.exe   check tool: check, rollback point list, rollback
+ *   LtfsLogStandIn.exe     log service, LtfsNoticeStandIn.exe  notice receiver (see CPanelHosts)
  * They work on the stand-in state folder shared with the drive library stand-in (see CState).
  */
 using System;
@@ -29,6 +30,10 @@ namespace LtfsStandIn
                 return CLtfsTools.RunFormat(astrArgs);
             case "LtfsCheckStandIn":
                 return CLtfsTools.RunCheck(astrArgs);
+            case "LtfsLogStandIn":
+                return CPanelHosts.RunLog(astrArgs);
+            case "LtfsNoticeStandIn":
+                return CPanelHosts.RunNotice(astrArgs);
             default:
                 Console.Error.WriteLine("Run this program under one of its role names.");
                 return 8;

@@ -83,6 +83,8 @@ namespace LtfsStubSetup
             string strPanels = sm_strLtfs + @"\Panels";
             SetValue(strPanels, "FormatExe", ProgramPath("LtfsFormatStandIn.exe"));
             SetValue(strPanels, "CheckExe", ProgramPath("LtfsCheckStandIn.exe"));
+            SetValue(strPanels, "NumRecentEventLogs", 20);
+            SetValue(strPanels, "RecentLogLevel", new[] { "Error", "Warning", "Information" });
 
             string strManagement = sm_strLtfs + @"\Management";
             SetValue(strManagement, "NetTcpPort", nPort);
