@@ -11,7 +11,7 @@ namespace LtfsTests
     public class ApiTests
     {
         /// <summary>Initializes the API and gives drive 0.0.1.0 the letter G, ready once its LTFS program mounted TAPE01.</summary>
-        private static CLtfsObject AssignG()
+        internal static CLtfsObject AssignG()
         {
             var roLtfs = new CLtfsObject();
             Assert.Equal(0, roLtfs.Initialize());

@@ -57,10 +57,7 @@ namespace LtfsTests
         {
             using (new CServiceProcess("SE"))
             {
-                var roLtfs = new CLtfsObject();
-                Assert.Equal(0, roLtfs.Initialize());
-                Assert.Equal(0, roLtfs.Assign("G", "0.0.1.0"));
-                Assert.True(WaitForState(roLtfs, "LTFS_MEDIA"));
+                CLtfsObject roLtfs = ApiTests.AssignG();
                 Assert.Equal(0, roLtfs.Eject("G"));
 
                 var roMessages = new CMessages();

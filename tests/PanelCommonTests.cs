@@ -61,9 +61,7 @@ namespace LtfsTests
         {
             using (new CServiceProcess("SE"))
             {
-                var roLtfs = new CLtfsObject();
-                Assert.Equal(0, roLtfs.Initialize());
-                Assert.Equal(0, roLtfs.Assign("G", "0.0.1.0"));
+                CLtfsObject roLtfs = ApiTests.AssignG();
                 var eState = RegistryAccess.DRIVE_STATE.RESET;
                 Assert.True(SpinWait.SpinUntil(() => RegistryAccess.GetDriveState("G", ref eState) && eState == RegistryAccess.DRIVE_STATE.LTFS_MEDIA, 30000));
                 int nHost, nBus, nTarget, nLun;

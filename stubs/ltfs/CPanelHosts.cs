@@ -91,9 +91,10 @@ namespace LtfsStandIn
         public static int RunNotice(string[] astrArgs)
         {
             string strRecord = Path.Combine(CState.Dir, "notices");
+            object roRecordLock = new object();
             Action<string> Record = strLine =>
             {
-                lock (strRecord)
+                lock (roRecordLock)
                 {
                     File.AppendAllText(strRecord, strLine + "\n");
                     Console.WriteLine(strLine);
