@@ -94,6 +94,15 @@ namespace LtfsTests
                 Assert.True(SpinWait.SpinUntil(() => RegistryAccess.GetDriveState("G", ref eState) && eState == RegistryAccess.DRIVE_STATE.NO_MEDIA, 10000));
                 Assert.False(DriveInterface.EjectCartridge("0.0.1.0"));     // nothing left to eject
 
+                // The program refuses a mount of the empty drive; each refusal still closes the pipe.
+                int nHandles = Directory.GetFileSystemEntries("/proc/self/fd").Length;
+                for (int i = 0; i < 10; i++)
+                {
+                    Assert.False(roLtfsExe.MountMedia("G", ref strErr));
+                }
+                Assert.StartsWith("[1112]", strErr);
+                Assert.InRange(Directory.GetFileSystemEntries("/proc/self/fd").Length, 0, nHandles + 4);
+
                 Assert.Equal(0, roLtfs.Unassign("G"));
                 Assert.Equal(0, roLtfs.Terminate());
             }

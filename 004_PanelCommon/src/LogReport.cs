@@ -217,6 +217,7 @@ namespace PanelCommon
             finally
             {
                 mtx.ReleaseMutex();
+                mtx.Close();
             }
         }
 
@@ -267,6 +268,7 @@ namespace PanelCommon
             finally
             {
                 mtx.ReleaseMutex();
+                mtx.Close();
             }
         }
 

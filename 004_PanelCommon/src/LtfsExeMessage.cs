@@ -98,6 +98,7 @@ namespace PanelCommon
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Terminate, REQUEST_PURPOSE.NotSpecial))
                 {
                     LogReport.Send(60125, Properties.Resources.LtfsExeMessage_TerminateDrive);
+                    np.Close();
                     return (false);
                 }
 
@@ -105,6 +106,7 @@ namespace PanelCommon
                 if (!ReceiveNamedPipeReply(np, ref errMessage))
                 {
                     LogReport.Send(60126, Properties.Resources.LtfsExeMessage_TerminateDrive);
+                    np.Close();
                     return (false);
                 }
 
@@ -127,6 +129,7 @@ namespace PanelCommon
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Mount, REQUEST_PURPOSE.NotSpecial))
                 {
                     LogReport.Send(60125, Properties.Resources.LtfsExeMessage_MountMedia);
+                    np.Close();
                     return (false);
                 }
 
@@ -134,6 +137,7 @@ namespace PanelCommon
                 if (!ReceiveNamedPipeReply(np, ref errMessage))
                 {
                     LogReport.Send(60126, Properties.Resources.LtfsExeMessage_MountMedia);
+                    np.Close();
                     return (false);
                 }
 
@@ -164,6 +168,7 @@ namespace PanelCommon
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Unmount, purpose))
                 {
                     LogReport.Send(60125, Properties.Resources.LtfsExeMessage_UnmountMedia);
+                    np.Close();
                     return (false);
                 }
 
@@ -171,6 +176,7 @@ namespace PanelCommon
                 if (!ReceiveNamedPipeReplyGetDevname(np, ref errMessage, ref devname, ref in_use))
                 {
                     LogReport.Send(60126, Properties.Resources.LtfsExeMessage_UnmountMedia);
+                    np.Close();
                     return (false);
                 }
 
@@ -199,6 +205,7 @@ namespace PanelCommon
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Unmount, REQUEST_PURPOSE.Ejected))
                 {
                     LogReport.Send(60125, Properties.Resources.LtfsExeMessage_UnmountMedia4Eject);
+                    np.Close();
                     return (false);
                 }
 
@@ -206,6 +213,7 @@ namespace PanelCommon
                 if (!ReceiveNamedPipeReply(np, ref errMessage))
                 {
                     LogReport.Send(60126, Properties.Resources.LtfsExeMessage_UnmountMedia4Eject);
+                    np.Close();
                     return (false);
                 }
 
@@ -234,6 +242,7 @@ namespace PanelCommon
                 // send message
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Unmount, REQUEST_PURPOSE.Error))
                 {
+                    np.Close();
                     return;
                 }
 
@@ -241,6 +250,7 @@ namespace PanelCommon
                 String errMessage = "";
                 if (!ReceiveNamedPipeReply(np, ref errMessage))
                 {
+                    np.Close();
                     return;
                 }
 

@@ -18,6 +18,7 @@ namespace PanelCommon
         public const int ERROR_PIPE_BUSY = 231;
         private const uint maxMessageSize = 1024;
         private string slotName;
+        private FileStream fsSlot;      // the mailslot ReadMailslot created; kept, so messages wait in it between reads
 
         [DllImport("kernel32.dll", SetLastError = true)]
         public static extern SafeFileHandle CreateMailslot(string lpName, uint nMaxMessageSize, Int32 lReadTimeout, Int32 lpSecurityAttributes);
@@ -138,19 +139,20 @@ namespace PanelCommon
 
             try //Read from the Mailslot
             {
-                hSlot = CreateMailslot(slotName, maxMessageSize, Mailslot.MAILSLOT_WAIT_FOREVER, 0);
-                if (hSlot.IsInvalid)
+                if (fsSlot == null)
                 {
-                    string err = NamedPipe.FormatMessage(Marshal.GetLastWin32Error());
-                    LogReport.WriteInternalLogFile(String.Format("ReadMailslot: Invalid Handle - {0}", err));
-                    return strMessage;
+                    hSlot = CreateMailslot(slotName, maxMessageSize, Mailslot.MAILSLOT_WAIT_FOREVER, 0);
+                    if (hSlot.IsInvalid)
+                    {
+                        string err = NamedPipe.FormatMessage(Marshal.GetLastWin32Error());
+                        LogReport.WriteInternalLogFile(String.Format("ReadMailslot: Invalid Handle - {0}", err));
+                        return strMessage;
+                    }
+                    fsSlot = new FileStream(hSlot, FileAccess.Read);
                 }
-                using (FileStream fs = new FileStream(hSlot, FileAccess.Read))
-                {
-                    byte[] buffer = new byte[maxMessageSize];
-                    int cbRead = fs.Read(buffer, 0, buffer.Length);
-                    strMessage = Encoding.Default.GetString(buffer, 0, cbRead);
-                }
+                byte[] buffer = new byte[maxMessageSize];
+                int cbRead = fsSlot.Read(buffer, 0, buffer.Length);
+                strMessage = Encoding.Default.GetString(buffer, 0, cbRead);
             }
             catch (Exception e)
             {
@@ -158,7 +160,7 @@ namespace PanelCommon
             }
             finally
             {
-                if (hSlot != null && !hSlot.IsClosed)
+                if (hSlot != null && !hSlot.IsClosed && fsSlot == null)
                 {
                     CloseHandle(hSlot);
                 }
@@ -207,6 +209,13 @@ namespace PanelCommon
             {
                 LogReport.WriteInternalLogFile(String.Format("WriteLog: {0} - {1}", log_message.message, e.Message));
                 return;
+            }
+            finally
+            {
+                if (hSlot != null)
+                {
+                    hSlot.Close();
+                }
             }
         }
     }

@@ -33,6 +33,11 @@ namespace PanelCommon
         /// only on this code.
         /// </summary>
         public const int ERROR_PIPE_BUSY = 0x000000E7;          //パイプが通信中により作成待ち
+        /// <summary>
+        /// Win32 error 535: a client opened the pipe between CreateNamedPipe and ConnectNamedPipe,
+        /// so the pipe is connected although ConnectNamedPipe returns false.
+        /// </summary>
+        private const int ERROR_PIPE_CONNECTED = 0x00000217;
 
         /*パイプの生成指定(server)*/
         [DllImport("kernel32", EntryPoint="CreateNamedPipe", SetLastError = true)]
@@ -236,7 +241,7 @@ namespace PanelCommon
     
             // Blocks the calling thread until a client opens the pipe, because the handle uses
             // PIPE_WAIT and no overlapped structure is passed.
-            if (!ConnectNamedPipe(hPipe, IntPtr.Zero))
+            if (!ConnectNamedPipe(hPipe, IntPtr.Zero) && Marshal.GetLastWin32Error() != ERROR_PIPE_CONNECTED)
             {
                 LogReport.Send(60111, name, FormatMessage(Marshal.GetLastWin32Error()));
                 return false;
