@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Server;
@@ -19,6 +20,24 @@ namespace LtfsTests
             new CMgmtServerLogger().LogMessage(MessageResources.LTFS60232E, "Q");
 
             Assert.Contains("WriteLog: Invalid Handle", File.ReadAllText(strInternalLog).Substring((int)nBefore));
+        }
+
+        [Fact]
+        public void LogMessage_ThePrefixNamesTheCallingMethod()
+        {
+            Process roLog = PanelCommonTests.Start("LtfsLogStandIn.exe");
+            try
+            {
+                roLog.StandardOutput.ReadLine();        // listening
+                new CMgmtServerLogger { IsMessagePrefixOn = true }.LogMessage(MessageResources.LTFS60232E, "P");
+                string strLine = null;
+                Assert.True(SpinWait.SpinUntil(() => (strLine = File.ReadLines(PanelCommon.RegistryAccess.GetLogFileName()).LastOrDefault(s => s.Contains("drive letter P"))) != null, 10000));
+                Assert.Contains("[HostStandInTests.LogMessage_ThePrefixNamesTheCallingMethod", strLine);
+            }
+            finally
+            {
+                roLog.Kill();
+            }
         }
 
         [Fact]

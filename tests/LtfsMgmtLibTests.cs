@@ -56,6 +56,8 @@ namespace LtfsTests
                 roOptions.SizeFilter = strSize;
                 Assert.False(roOptions.IsFiltersValid, strSize);
             }
+            roOptions.NameFilter = "";
+            Assert.False(roOptions.IsFiltersValid);      // a size that is not a number, without a name filter
             roOptions.SizeFilter = "1";
             roOptions.SizeFilterUnit = "TB";
             Assert.False(roOptions.IsFiltersValid);
@@ -84,6 +86,8 @@ namespace LtfsTests
                 Convert.ToInt32(roMatch.Groups["port"].Value), Convert.ToInt32(roMatch.Groups["bus"].Value),
                 Convert.ToInt32(roMatch.Groups["target"].Value), Convert.ToInt32(roMatch.Groups["lun"].Value));
             Assert.Equal("2.0.13.0", roAddress.DottedScsiNotation);
+            Assert.Equal(10, new CScsiAddress("0.0.1.10").Lun);
+            Assert.False(new CScsiAddress().Equals(roAddress));     // a set without values is not one with them
 
             Assert.False(roRegex.IsMatch(InternalResources.REGKEY_DEVICEMAP_SCSI + @"\Scsi Port 2\Scsi Bus 0\Target Id 13"));
         }

@@ -57,6 +57,21 @@ namespace LtfsTests
 
                 Assert.Equal(new[] { "0.0.5.0/LIB0000001", "0.0.6.0/LIB0000002" },
                     roList.DeviceList.Select(d => d.DottedScsiNotation + "/" + d.DriveSerial).OrderBy(s => s));
+
+                // One request gives both drives their letters, and another takes both away.
+                foreach (CLtfsDeviceInfo roDevice in roList.DeviceList)
+                {
+                    roDevice.DriveLetter = (roDevice.DottedScsiNotation == "0.0.5.0") ? "G" : "H";
+                    roDevice.OptionalArgs = new[] { "-o", "changer_devname=" + roDevice.DottedScsiNotation, roDevice.DriveLetter };
+                }
+                var roMounted = CServiceProcess.Send(roRequester, new CLeConfigureRequest(roList.DeviceList));
+                Assert.Equal(new[] { "G", "H" }, roMounted.DeviceList.Select(d => d.DriveLetter).OrderBy(s => s));
+                foreach (CLtfsDeviceInfo roDevice in roMounted.DeviceList)
+                {
+                    roDevice.DriveLetter = "";
+                }
+                var roUnmounted = CServiceProcess.Send(roRequester, new CLeConfigureRequest(roMounted.DeviceList));
+                Assert.All(roUnmounted.DeviceList, d => Assert.Equal("", d.DriveLetter));
                 roRequester.Close();
             }
         }

@@ -17,7 +17,7 @@ namespace LtfsTests
     /// </summary>
     public class PanelCommonTests
     {
-        private static Process Start(string strProgram)
+        internal static Process Start(string strProgram)
         {
             return Process.Start(new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, strProgram)) { UseShellExecute = false, RedirectStandardOutput = true });
         }

@@ -675,7 +675,7 @@ namespace PanelCommon
                 keyname.AppendFormat(@"{0}\{1}",
                                      RegistryAccess.key_application, RegistryAccess.subkey_main);
                 key = Registry.LocalMachine.OpenSubKey(keyname.ToString());
-                buffer = (string)key.GetValue(RegistryAccess.context_backend);
+                buffer = (string)key.GetValue(RegistryAccess.context_backend, "scsilib");
             }
             catch (NullReferenceException)
             {

@@ -9,7 +9,7 @@ namespace LtfsMgmtLib.Base
 {
     public class CLogger : ILogger
     {
-        private const int m_nInitialSkipStackFrame = -1;
+        private const int m_nInitialSkipStackFrame = 1;
 
         // static フィールド
         private static CLogger sm_roDefaultLogger = CreateDefaultLogger();
@@ -93,13 +93,13 @@ namespace LtfsMgmtLib.Base
         protected string m_strMessagePrefixFormatFull = LtfsMgmtRes.Properties.MessageResources.TRACE_PREFIX_FULL;
         public string MessagePrefixFormat
         {
-            get { return this.m_strTracePrefixFormat; }
-            set { this.m_strTracePrefixFormat = object.ReferenceEquals(value, null) ? "" : value; }
+            get { return this.m_strMessagePrefixFormat; }
+            set { this.m_strMessagePrefixFormat = object.ReferenceEquals(value, null) ? "" : value; }
         }
         public string MessagePrefixFormatFull
         {
-            get { return this.m_strTracePrefixFormatFull; }
-            set { this.m_strTracePrefixFormatFull = object.ReferenceEquals(value, null) ? "" : value; }
+            get { return this.m_strMessagePrefixFormatFull; }
+            set { this.m_strMessagePrefixFormatFull = object.ReferenceEquals(value, null) ? "" : value; }
         }
         protected string m_strTracePrefixFormat = LtfsMgmtRes.Properties.MessageResources.TRACE_PREFIX;
         protected string m_strTracePrefixFormatFull = LtfsMgmtRes.Properties.MessageResources.TRACE_PREFIX_FULL;
@@ -143,7 +143,7 @@ namespace LtfsMgmtLib.Base
             {
                 try
                 {
-                    nLevel = (int)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\services\LtfsMgr\Log", "LogMgmtSvc", -1);
+                    nLevel = (int)Microsoft.Win32.Registry.GetValue(strKeyName, strValueName, -1);
                 }
                 catch (System.Exception)
                 {
@@ -242,7 +242,7 @@ namespace LtfsMgmtLib.Base
             if (this.IsTracePrefixOn)
             {
                 StackFrame roSF = new StackFrame(nSkipStackFrame + 1, true);
-                strPrefix = CLogger.MakePrefix(roSF, this.MessagePrefixFormat, this.MessagePrefixFormatFull);
+                strPrefix = CLogger.MakePrefix(roSF, this.TracePrefixFormat, this.TracePrefixFormatFull);
             }
             return strPrefix;
         }

@@ -230,7 +230,7 @@ namespace LtfsMgmtLib.Base
         {
             roExc.Data.Add( CMgmtException.EDataKey.ScsiAddress.ToString(), DottedScsiNotation );
             roExc.Data.Add( CMgmtException.EDataKey.DeviceName.ToString(), FriendlyDeviceName );
-            roExc.Data.Add( CMgmtException.EDataKey.DriveLetter, DriveLetter );
+            roExc.Data.Add( CMgmtException.EDataKey.DriveLetter.ToString(), DriveLetter );
             return roExc;
         }
 

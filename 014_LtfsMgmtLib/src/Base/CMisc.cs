@@ -135,7 +135,7 @@ namespace LtfsMgmtLib.Base
 						strValueName = strName;
 					}
 
-					object roRegKeyValue   = Registry.GetValue(strKeyName, strValueName, roDefaultValueWork);
+					object roRegKeyValue   = Registry.GetValue(strKeyName, strValueName, roDefaultValueWork) ?? roDefaultValueWork;
 					string strRegKeyValue = System.Object.ReferenceEquals(roRegKeyValue, null) ? "" : roRegKeyValue.ToString();
 
 					switch (roDefaultValueWork.GetType().Name)
@@ -330,7 +330,7 @@ namespace LtfsMgmtLib.Base
 			bool isLe = false;
 			string strKeyName   = @"HKEY_LOCAL_MACHINE\SOFTWARE\IBM\LTFS\Version";
 			string strValueName = "Edition";
-			string strValue     = Registry.GetValue(strKeyName, strValueName, "").ToString();
+			string strValue     = (Registry.GetValue(strKeyName, strValueName, "") ?? "").ToString();
 			switch (strValue.ToUpper())
 			{
 				case "LE":
@@ -369,6 +369,7 @@ namespace LtfsMgmtLib.Base
 					if (nRet == 0)
 					{
 						roLogger.LogMessage(LtfsMgmtRes.Properties.MessageResources.LTFS60247E, Marshal.GetLastWin32Error());
+						Marshal.FreeHGlobal(nAllDeivcesPtr);
 						roLogger.Trace_ExitFunction();
 						return;
 					}
@@ -441,7 +442,7 @@ namespace LtfsMgmtLib.Base
 								"DUMMY ID",
 								"DUMMY NUM");
 							roScsiDevList.Add(roNewScsiDevInfo);
-							CloseHandle(hDevice);
+							hDevice.Close();
 						}
 					}
 				}

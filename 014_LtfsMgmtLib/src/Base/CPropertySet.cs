@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace LtfsMgmtLib.Base
@@ -250,7 +251,13 @@ namespace LtfsMgmtLib.Base
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // From the values, as Equals compares them; a null value counts as none.
+            int nHash = 0;
+            foreach (DictionaryEntry roEntry in m_roValueSet)
+            {
+                nHash ^= ReferenceEquals(roEntry.Value, null) ? 0 : roEntry.Key.GetHashCode() ^ roEntry.Value.GetHashCode();
+            }
+            return nHash;
         }
 
         public override bool Equals(object ro)
@@ -268,7 +275,7 @@ namespace LtfsMgmtLib.Base
                 return false;
             }
 
-            foreach (string strKey in src1.m_roValueSet.Keys)
+            foreach (string strKey in src1.m_roValueSet.Keys.Cast<string>().Union(src2.m_roValueSet.Keys.Cast<string>()))
             {
                 object val1 = src1.m_roValueSet[strKey];
                 object val2 = src2.m_roValueSet[strKey];

@@ -25,7 +25,7 @@ namespace LtfsMgmtLib.Base
 
         public CScsiAddress(string strDottedScsiNotation)
         {
-            Regex pat = new Regex(@"(?<host>[0-9]+)\.(?<bus>[0-9]+)\.(?<target>[0-9]+)\.(?<lun>[0-9])");
+            Regex pat = new Regex(@"^(?<host>[0-9]+)\.(?<bus>[0-9]+)\.(?<target>[0-9]+)\.(?<lun>[0-9]+)$");
             Match match = pat.Match(strDottedScsiNotation);
             if (false == match.Success)
             {

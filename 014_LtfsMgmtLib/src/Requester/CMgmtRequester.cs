@@ -172,7 +172,10 @@ namespace LtfsMgmtLib.Requester {
 
             CMgmtAsyncResult     roMgmtAsyncResult   = null;
             if ( !object.ReferenceEquals( roRequest, null ) ) {
-                bool flgFound = m_roDictRequested.TryGetValue( roRequest.RequestID, out roMgmtAsyncResult );
+                bool flgFound;
+                lock ( m_roDictRequested ) {
+                    flgFound = m_roDictRequested.TryGetValue( roRequest.RequestID, out roMgmtAsyncResult );
+                }
                 if( !flgFound ) {
                     roMgmtAsyncResult = null;
                 }
@@ -226,14 +229,17 @@ namespace LtfsMgmtLib.Requester {
 
             CMgmtAsyncResult     roMgmtAsyncResult   = null;
             if ( !object.ReferenceEquals( roRequest, null ) ) {
-                bool flgFound = m_roDictRequested.TryGetValue( roRequest.RequestID, out roMgmtAsyncResult );
+                bool flgFound;
+                lock ( m_roDictRequested ) {
+                    flgFound = m_roDictRequested.TryGetValue( roRequest.RequestID, out roMgmtAsyncResult );
+                    m_roDictRequested.Remove( roRequest.RequestID );
+                }
                 if( !flgFound ) {
                     roMgmtAsyncResult = null;
 
                     // Strange situation. Just ignore the request.
                 }
                 else {
-                    m_roDictRequested.Remove( roRequest.RequestID );
                     roMgmtAsyncResult.RequestState.RequestResult = roRequest;
                     AsyncCallback dlgCallBack  = roMgmtAsyncResult.CallBack;
 
@@ -292,7 +298,9 @@ namespace LtfsMgmtLib.Requester {
                 dlgCallBack         = object.ReferenceEquals( dlgCallBack, null ) ? OnResult : dlgCallBack;
                 roMgmtAsyncResult   = new CMgmtAsyncResult( roRequest, dlgCallBack, roOptionalState, flgWaitToProcess );
 
-                m_roDictRequested.Add( roRequest.RequestID, roMgmtAsyncResult );
+                lock ( m_roDictRequested ) {
+                    m_roDictRequested.Add( roRequest.RequestID, roMgmtAsyncResult );
+                }
 
                 Logger.Trace_Debug( "calling ServerProxy.PostRequest" );
                 m_roMgmtServerProxy.PostRequest( roRequest );

@@ -197,8 +197,8 @@ namespace LtfsMgmtLib.Requests
         {
             get
             {
-                return (IsSizeFilterValid && (0 < SizeFilter.Length))
-                            ? (IsSizeFilterUnitValid && IsNameFilterValid)      // [File Size] があれば，両方が正当なとき全体正当
+                return (0 < SizeFilter.Length)
+                            ? (IsSizeFilterValid && IsSizeFilterUnitValid && IsNameFilterValid)      // [File Size] があれば，両方が正当なとき全体正当
                             : (NameFilter.Length == 0);                           // [File Size] が無い場合は [Name] も無ければ正当
             }
         }
@@ -359,7 +359,7 @@ namespace LtfsMgmtLib.Requests
             nMaxNameLength = 0;
             char[] delim = { ' ', '/' };
 
-            string[] strNames = NameFilter.Split(delim);
+            string[] strNames = NameFilter.Split(delim, StringSplitOptions.RemoveEmptyEntries);
 
             strPolicy = String.Format("name={0}", String.Join(":", strNames));
 

@@ -131,7 +131,10 @@ namespace LtfsMgmtLib.Server
                     int nLtfsExePID;
                     if( FindLtfsProcess( strNewDriveLetter, out nLtfsExePID ) )
                     {
-                        AttachLtfsProcess( strNewDriveLetter, nLtfsExePID );
+                        if( !AttachLtfsProcess( strNewDriveLetter, nLtfsExePID ) )
+                        {
+                            StartLtfsProcess( strNewDriveLetter, astrOptionalArgs, roStdoutReceivingState, roStderrReceivingState );
+                        }
                     }
                     else
                     {

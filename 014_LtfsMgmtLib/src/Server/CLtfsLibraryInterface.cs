@@ -195,6 +195,10 @@ namespace LtfsMgmtLib.Server
                     nSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(cc_changer_info_win)) * nCount;
                     ptrDevInfo = Marshal.ReAllocCoTaskMem(ptrDevInfo, nSize);
                     nCountOrErr = sm_rsWinChangerOps.get_device_list(ptrDevInfo, nCount);
+                    if (nCountOrErr < 0)
+                    {
+                        throw new CLtfsDriveInterfaceException(string.Format(MessageResources.LTFS60201E, "get_device_list()", nCountOrErr.ToString()));
+                    }
                 }
 
                 int num = (nCount < nCountOrErr) ? nCount : nCountOrErr;
@@ -396,6 +400,10 @@ namespace LtfsMgmtLib.Server
                     nSize       = System.Runtime.InteropServices.Marshal.SizeOf(typeof(cc_changer_info_win)) * nCount;
                     ptrDevInfo  = Marshal.ReAllocCoTaskMem(ptrDevInfo, nSize);
                     nCountOrErr = sm_rsWinChangerOps.get_device_list(ptrDevInfo, nCount);
+                    if (nCountOrErr < 0)
+                    {
+                        throw new CLtfsDriveInterfaceException(string.Format(MessageResources.LTFS60201E, "get_device_list()", nCountOrErr.ToString()));
+                    }
                 }
 
                 int num = (nCount < nCountOrErr) ? nCount : nCountOrErr;

@@ -124,7 +124,7 @@ namespace LtfsMgmtLib.Server
                 // 対象外です.
                 break;
 
-            default:
+            case 0:
                 if (!DeviceName.Equals(strDeviceName))
                 {
                     DeviceName = strDeviceName;

@@ -317,19 +317,19 @@ namespace LtfsMgmtLib.Server
 										var strPPP = strIconKey.Substring(0, nPosLastSplressionMark);
 										var strCCC = strIconKey.Substring(nPosLastSplressionMark + 1);
 										// remove icon key
-										var regKey = CMisc.OpenRegistryKey(strPPP, true);
-										regKey.DeleteSubKeyTree(strCCC);
-										regKey.Close();
-										regKey.Dispose();
+										using (var regKey = CMisc.OpenRegistryKey(strPPP, true))
+										{
+											regKey.DeleteSubKeyTree(strCCC);
+										}
 
 										// remove label key
 										nPosLastSplressionMark = strLabelKey.LastIndexOf('\\');
 										strPPP = strLabelKey.Substring(0, nPosLastSplressionMark);
 										strCCC = strLabelKey.Substring(nPosLastSplressionMark + 1);
-										regKey = CMisc.OpenRegistryKey(strPPP, true);
-										regKey.DeleteSubKeyTree(strCCC);
-										regKey.Close();
-										regKey.Dispose();
+										using (var regKey = CMisc.OpenRegistryKey(strPPP, true))
+										{
+											regKey.DeleteSubKeyTree(strCCC);
+										}
 
 										break;
 									}

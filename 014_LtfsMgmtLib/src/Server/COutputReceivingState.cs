@@ -259,7 +259,7 @@ namespace LtfsMgmtLib.Server
         // state 指定に従って、process の出力受信を停止する。
         public static void CancelOutputReceive(COutputReceivingState roState, System.Diagnostics.Process roProcess)
         {
-            if (!object.ReferenceEquals(roState, null))
+            if (IsReceiverRequired(roState))
             {
                 roState.CancelOutputReceive(roProcess);
             }

@@ -109,12 +109,13 @@ namespace LtfsMgmtLib.AncientCode.LtfsManager
                 return;
             }
 
-            WinTapeOps = (win_tape_ops)Marshal.PtrToStructure(pWinTapeOps, typeof(win_tape_ops));
-
-            if(WinTapeOps.Equals(null))
+            if(IntPtr.Zero.Equals(pWinTapeOps))
             {
                ACLogThread.ServiceWriteEntry(AcLogEvents.LTFS_INFO_CONFIGURE_EXIT_UNMOUNT);
+               return;
             }
+
+            WinTapeOps = (win_tape_ops)Marshal.PtrToStructure(pWinTapeOps, typeof(win_tape_ops));
         }
 
         ~DriveInterface()
@@ -169,7 +170,7 @@ namespace LtfsMgmtLib.AncientCode.LtfsManager
             StringBuilder vendorName = new StringBuilder();
             StringBuilder firmVersion = new StringBuilder();
 
-            ACLogThread.ServiceWriteEntry(AcLogEvents.LTFS_DEBUG, "IsLtfsSupported " + device.ToString() + " " + WinTapeOps.get_info.ToString());
+            ACLogThread.ServiceWriteEntry(AcLogEvents.LTFS_DEBUG, "IsLtfsSupported " + device.ToString() + " " + WinTapeOps.get_info);
 
             try
             {

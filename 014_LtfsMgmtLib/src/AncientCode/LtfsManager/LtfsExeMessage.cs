@@ -220,6 +220,8 @@ namespace LtfsMgmtLib.AncientCode.LtfsManager
 
                 np.Close();
             }
+            else
+                return false;
 
             return true;
         }

@@ -395,6 +395,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Close();
             }
         }
         /// <summary>
@@ -434,6 +435,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Close();
             }
         }
         /// <summary>

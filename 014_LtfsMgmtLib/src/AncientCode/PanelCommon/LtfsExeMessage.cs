@@ -113,6 +113,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Terminate, REQUEST_PURPOSE.NotSpecial))
                 {
                     LogReport.Send(60125, Resources.LtfsExeMessage_TerminateDrive);
+                    np.Close();
                     return false;
                 }
 
@@ -120,6 +121,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 if (!ReceiveNamedPipeReply(np, ref errMessage))
                 {
                     LogReport.Send(60126, Resources.LtfsExeMessage_TerminateDrive);
+                    np.Close();
                     return false;
                 }
 
@@ -145,6 +147,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Mount, REQUEST_PURPOSE.NotSpecial))
                 {
                     LogReport.Send(60125, Resources.LtfsExeMessage_MountMedia);
+                    np.Close();
                     return false;
                 }
 
@@ -152,6 +155,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 if (!ReceiveNamedPipeReply(np, ref errMessage))
                 {
                     LogReport.Send(60126, Resources.LtfsExeMessage_MountMedia);
+                    np.Close();
                     return false;
                 }
 
@@ -187,6 +191,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Unmount, purpose))
                 {
                     LogReport.Send(60125, Resources.LtfsExeMessage_UnmountMedia);
+                    np.Close();
                     return false;
                 }
 
@@ -194,6 +199,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 if (!ReceiveNamedPipeReplyGetDevname(np, ref errMessage, ref devname, ref in_use))
                 {
                     LogReport.Send(60126, Resources.LtfsExeMessage_UnmountMedia);
+                    np.Close();
                     return false;
                 }
 
@@ -222,6 +228,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Unmount, REQUEST_PURPOSE.Ejected))
                 {
                     LogReport.Send(60125, Resources.LtfsExeMessage_UnmountMedia4Eject);
+                    np.Close();
                     return false;
                 }
 
@@ -229,6 +236,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 if (!ReceiveNamedPipeReply(np, ref errMessage))
                 {
                     LogReport.Send(60126, Resources.LtfsExeMessage_UnmountMedia4Eject);
+                    np.Close();
                     return false;
                 }
 
@@ -255,6 +263,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 // Send Message
                 if (!SendNamedPipeMessage(np, REQUEST_MODE.Unmount, REQUEST_PURPOSE.Error))
                 {
+                    np.Close();
                     return;
                 }
 
@@ -262,6 +271,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
                 string errMessage = "";
                 if (!ReceiveNamedPipeReply(np, ref errMessage))
                 {
+                    np.Close();
                     return;
                 }
 

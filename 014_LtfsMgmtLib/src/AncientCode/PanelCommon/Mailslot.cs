@@ -15,6 +15,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
 		public const int MAILSLOT_NO_MESSAGE = unchecked((int)0xFFFFFFFF);
 		public const int INVALID_HANDLE_VALUE = unchecked((int)0xFFFFFFFF);
 		private string slotName;
+		private FileStream fsSlot;	// the mailslot ReadMailslot created; kept, so messages wait in it between reads
 
 		public Mailslot(string strSlot)
 		{
@@ -113,21 +114,23 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
 
 			try
 			{
-				fileHandle = CreateMailslot(this.slotName, maxMessageSize, MAILSLOT_WAIT_FOREVER, (int)0);
-
-				if (fileHandle.IsInvalid)
+				if (this.fsSlot == null)
 				{
-					string strErrorMessage = NamedPipe.FormatMessage(Marshal.GetLastWin32Error());
-					LogReport.WriteInternalLogFile(string.Format("ReadMailslot: Invalid Handle - {0}", strErrorMessage));
-					return message;
+					fileHandle = CreateMailslot(this.slotName, maxMessageSize, MAILSLOT_WAIT_FOREVER, (int)0);
+
+					if (fileHandle.IsInvalid)
+					{
+						string strErrorMessage = NamedPipe.FormatMessage(Marshal.GetLastWin32Error());
+						LogReport.WriteInternalLogFile(string.Format("ReadMailslot: Invalid Handle - {0}", strErrorMessage));
+						return message;
+					}
+
+					this.fsSlot = new FileStream(fileHandle, FileAccess.Read);
 				}
 
-				using (FileStream fs = new FileStream(fileHandle, FileAccess.Read))
-				{
-					byte[] buffer = new byte[maxMessageSize];
-					int bytesRead = fs.Read(buffer, 0, buffer.Length);
-					message = Encoding.Default.GetString(buffer, 0, bytesRead);
-				}
+				byte[] buffer = new byte[maxMessageSize];
+				int bytesRead = this.fsSlot.Read(buffer, 0, buffer.Length);
+				message = Encoding.Default.GetString(buffer, 0, bytesRead);
 			}
 			catch (Exception ex)
 			{
@@ -135,7 +138,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
 			}
 			finally
 			{
-				if (fileHandle != null)
+				if (fileHandle != null && !fileHandle.IsClosed && this.fsSlot == null)
 				{
 					CloseHandle(fileHandle);
 				}
@@ -200,6 +203,13 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
 			catch (Exception ex)
 			{
 				LogReport.WriteInternalLogFile(string.Format("WriteLog: {0} - {1}", log_message.message, ex.Message));
+			}
+			finally
+			{
+				if (fileHandle != null)
+				{
+					fileHandle.Close();
+				}
 			}
 		}
 	}

@@ -655,7 +655,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
             {
                 sub_key.AppendFormat(@"{0}\{1}", key_application, subkey_main);
                 rkey = Registry.LocalMachine.OpenSubKey(sub_key.ToString());
-                backend_name = (String)rkey.GetValue(context_backend);
+                backend_name = (String)rkey.GetValue(context_backend, "scsilib");
             }
             catch (NullReferenceException)
             {

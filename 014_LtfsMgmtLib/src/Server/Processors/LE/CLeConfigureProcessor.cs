@@ -185,7 +185,6 @@ namespace LtfsMgmtLib.Server.Processors.LE
                         roDevice.StdoutState = null;
                         roDevice.StderrState = null;
                     }
-                    break;
                 }
                 catch (Exception e)
                 {

@@ -339,6 +339,12 @@ namespace LtfsMgmtLib.Server.Processors.LE
 				string strMsg = string.Format(MessageResources.LTFS60033E, roProcess.StartInfo.Arguments, roCause.Message);
 				Logger.LogMessage(strMsg);
 				roException = CMgmtException.Create(strMsg, roCause, 1);
+				try {
+					roProcess.Kill();		// a tool that did not end in time does not outlive the request
+				}
+				catch(Exception) {
+					// not started, or ended already
+				}
 			}
 			if (!object.ReferenceEquals(roException, null)) {
 				throw roException;
