@@ -296,6 +296,7 @@ namespace LtfsGuiFormat
 
 			// Check name filter
 
+			bool bNameWarn;
 			if ( 0 < m_roOptions.NameFilter.Length )
 			{
 				// An empty name hides the warning. A name with an empty size always warns with the
@@ -305,23 +306,23 @@ namespace LtfsGuiFormat
 				if ( 0 < m_roOptions.SizeFilter.Length )
 				{
 					bool bNameFilterStatus = m_roOptions.IsNameFilterValid;
-					m_roNameWarnLabel.Visible = !bNameFilterStatus;
+					m_roNameWarnLabel.Visible = bNameWarn = !bNameFilterStatus;
 					m_roNameWarnLabel.Text = StringResources.formFormat_WarnTooLongNameFilter_Text;
 				}
 				else
 				{
-					m_roNameWarnLabel.Visible = true;
+					m_roNameWarnLabel.Visible = bNameWarn = true;
 					m_roNameWarnLabel.Text = StringResources.formFormat_WarnNameFilterNoSize_Text;	
 				}
 			}
 			else
 			{
-				m_roNameWarnLabel.Visible = false;
+				m_roNameWarnLabel.Visible = bNameWarn = false;
 			}
 
-			// The name box colour follows the warning's visibility, so it turns red in both
-			// warning cases.
-			m_roNameTextBox.ForeColor = m_roNameWarnLabel.Visible ? Color.Red : Color.Black;
+			// The name box colour follows the warning, so it turns red in both warning cases;
+			// the label's Visible reads false while the form is not shown yet.
+			m_roNameTextBox.ForeColor = bNameWarn ? Color.Red : Color.Black;
 
 			// OK follows IsFiltersValid alone, recomputed after every filter edit.
 			m_roOKButton.Enabled = m_roOptions.IsFiltersValid;

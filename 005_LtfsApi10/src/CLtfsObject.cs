@@ -155,6 +155,7 @@ namespace LtfsApi10 {
 		// Device names which state is pending rollback.
 		protected List<string> m_roRollbackPendingDrives = new List<string>();
 		protected List<CLtfsRollbackPoint> m_roRollbackPointList = null;
+		protected Dictionary<string, List<CLtfsRollbackPoint>> m_roRollbackPointLists = new Dictionary<string, List<CLtfsRollbackPoint>>();		// each drive's prepared points
 		protected bool m_isLeMode = CMisc.IsLeMode();
 
 		protected ILogger m_roLogger = null;
@@ -638,13 +639,14 @@ namespace LtfsApi10 {
 				CLtfsDeviceInfo roDevInf = GetDeviceInfoByDriveLetter(strDriveLetter, flgThrowIfNotFound: true);
 				IsMethodAvailable(EMethodCode.PerformRollback, roDevInf, flgThrowIfNotAvaialble: true);					// may throw exception
 
-				if (object.ReferenceEquals(RollbackPoints, null)) {
+				List<CLtfsRollbackPoint> roPointList;
+				if (!m_roRollbackPointLists.TryGetValue(strDriveLetter, out roPointList)) {
 					throw new CMgmtException(string.Format(MessageResources.LTFS60202E, EMethodCode.PerformRollback.ToString()));
 				}
 
 				CLtfsRollbackPoint roRollbackPoint = null;
-				for (int i = 0; i < RollbackPoints.Count(); i++) {
-					CLtfsRollbackPoint roTmpRollback = (CLtfsRollbackPoint)RollbackPoints[i];
+				for (int i = 0; i < roPointList.Count; i++) {
+					CLtfsRollbackPoint roTmpRollback = roPointList[i];
 					if (roTmpRollback.Generation == nGeneration) {
 						roRollbackPoint = roTmpRollback;
 						break;
@@ -695,6 +697,7 @@ namespace LtfsApi10 {
 					CLtfsRollbackPoint roApiRollbackPoint = new CLtfsRollbackPoint(roRollbackPoint);
 					m_roRollbackPointList.Add(roApiRollbackPoint);
 				}
+				m_roRollbackPointLists[strDriveLetter] = m_roRollbackPointList;
 				m_roOperationResult.Set(EMethodCode.PrepareRollback, "", null, null);
 			}
 			catch (Exception exc) {

@@ -547,20 +547,22 @@ namespace LtfsAtMntSvc
             }
             finally
             {
-                if (flgLockTaken)
-                {
-                    // The monitor is released before re-arming, so the next tick and a stopping
-                    // thread can take it.
-                    Monitor.Exit(this);
-                }
-
 // Notes: Restart timer along [next local time of InternalResources.REGVAL_MediaInsertionCheckInterval] 
                 if (false == m_isStopped)
                 {
                     // Uses the interval read at the start of this tick; a stop flag set by now
-                    // prevents the restart.
+                    // prevents the restart. It is re-armed before the monitor is released, so a
+                    // stopping thread, which disposes the timer after taking the monitor, cannot
+                    // dispose it in between.
                     m_roTimer.Interval = tsSpanPeriod.TotalMilliseconds;
                     m_roTimer.Start();
+                }
+
+                if (flgLockTaken)
+                {
+                    // The monitor is released last, so the next tick and a stopping thread can
+                    // take it.
+                    Monitor.Exit(this);
                 }
             }
 
