@@ -112,6 +112,7 @@ namespace LtfsMgmtLib.AncientCode.LtfsManager
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Close();
             }
 
             return true;
