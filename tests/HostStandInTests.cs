@@ -30,8 +30,8 @@ namespace LtfsTests
             {
                 roLog.StandardOutput.ReadLine();        // listening
                 new CMgmtServerLogger { IsMessagePrefixOn = true }.LogMessage(MessageResources.LTFS60232E, "P");
-                string strLine = null;
-                Assert.True(SpinWait.SpinUntil(() => (strLine = File.ReadLines(PanelCommon.RegistryAccess.GetLogFileName()).LastOrDefault(s => s.Contains("drive letter P"))) != null, 10000));
+                string strLine = null, strLogFile = PanelCommon.RegistryAccess.GetLogFileName();
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(strLogFile) && (strLine = File.ReadLines(strLogFile).LastOrDefault(s => s.Contains("drive letter P"))) != null, 10000));
                 Assert.Contains("[HostStandInTests.LogMessage_ThePrefixNamesTheCallingMethod", strLine);
             }
             finally
