@@ -13,7 +13,7 @@ namespace LtfsCmdUnassign
             CUnassignCmd cmd = new CUnassignCmd();
             int nRet = cmd.Run(args);
             // Run's return value becomes the process exit code, so callers can read the result.
-            System.Environment.Exit((int)nRet);
+            System.Environment.Exit(nRet);
         }
     }
 }
