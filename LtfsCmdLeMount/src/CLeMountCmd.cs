@@ -157,9 +157,7 @@ namespace LtfsCmdLeMount
                 }
             }
 
-            bool flgStatus = true;
-
-            return (flgStatus);
+            return (true);
         }
 
         /// <summary>
@@ -171,8 +169,7 @@ namespace LtfsCmdLeMount
         public bool HandleArg_AcceptAll(string strOpt, IEnumerable<string> astrVal)
         {
             // Parameter check, accept everything.
-            bool flgAccept = true;
-            return flgAccept;
+            return true;
         }
 
         //-----------------------------------------------------------------------
@@ -268,9 +265,9 @@ namespace LtfsCmdLeMount
             switch (eProgress)
             {
                 case CMgmtRequest.EProgress.STATUS_MESSAGE:
-                    string[] astrStatMethods = roEventArgs.MgmtProgress.StatusMessage;
-                    if (! ReferenceEquals(astrStatMethods, null)) {
-                        foreach(string strLine in astrStatMethods) {
+                    string[] astrStatMessages = roEventArgs.MgmtProgress.StatusMessage;
+                    if (! ReferenceEquals(astrStatMessages, null)) {
+                        foreach(string strLine in astrStatMessages) {
                             string strReport;
                             TextWriter raTextWriter = (CMgmtRequest.IsErrorStatusMessage (strLine, out strReport)) ? Console.Error : Console.Out;
 
