@@ -6,8 +6,6 @@
  * and blocks on a wait dialog, which On_FormatRequest_Progress updates and finally closes. It then
  * shows the stored result lines and closes this form.
  */
-using LtfsMgmtLib;
-using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Requester;
 using LtfsMgmtLib.Requests;
 using LtfsMgmtRes.Properties;
