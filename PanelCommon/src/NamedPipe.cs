@@ -220,7 +220,7 @@ namespace PanelCommon
             // a second server with the same name fails here while the first exists. Zero buffer
             // sizes and timeout leave those to system defaults, and the default security
             // descriptor is used.
-            IntPtr tmp = CreateNamedPipe(name,
+            IntPtr hNewPipe = CreateNamedPipe(name,
                 PIPE_ACCESS_DUPLEX,
                 PIPE_TYPE_MESSAGE | PIPE_READMODE_MESSAGE | PIPE_WAIT,
                 1,
@@ -231,13 +231,13 @@ namespace PanelCommon
 
             // On failure hPipe keeps its previous value, and the last Win32 error is turned into
             // text for the log.
-            if(tmp.ToInt32() == INVALID_HANDLE_VALUE){
+            if(hNewPipe.ToInt32() == INVALID_HANDLE_VALUE){
                 LogReport.Send(60110, name, FormatMessage(Marshal.GetLastWin32Error()));
                 return false;
             }
             // Stored before the connect wait, so Close can still release the handle if connecting
             // fails.
-            this.hPipe = tmp;
+            this.hPipe = hNewPipe;
     
             // Blocks the calling thread until a client opens the pipe, because the handle uses
             // PIPE_WAIT and no overlapped structure is passed.
@@ -271,7 +271,7 @@ namespace PanelCommon
                         FlagsAndAttributes.FILE_ATTRIBUTE_NORMAL, IntPtr.Zero);
 
                     // Ｐｉｐｅが生成できなければ終了
-                    if (this.hPipe.ToInt32() == -1)
+                    if (this.hPipe.ToInt32() == INVALID_HANDLE_VALUE)
                     {
                         // Any error other than a busy pipe, such as no server having created the
                         // pipe yet, ends the attempt at once.

@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using System.Security.Permissions;
 using System.Collections;
 using System.Threading;
 
@@ -31,7 +30,7 @@ namespace PanelCommon
             public Int32 thread_id;
             public ltfs_log_levels level;
             public Int32 msg_id;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst=300)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst=MESSAGE_CONTEXT_SIZE)]
             public byte[] message;
         }
 
@@ -167,9 +166,9 @@ namespace PanelCommon
             {
                 if (id == map.id)
                 {
-                    StringBuilder tmp = new StringBuilder();
-                    tmp.AppendFormat(map.msg, arg1);
-                    SendLog(id, tmp.ToString(), map.type);
+                    StringBuilder message = new StringBuilder();
+                    message.AppendFormat(map.msg, arg1);
+                    SendLog(id, message.ToString(), map.type);
                     return;
                 }
             }
@@ -183,9 +182,9 @@ namespace PanelCommon
             {
                 if (id == map.id)
                 {
-                    StringBuilder tmp = new StringBuilder();
-                    tmp.AppendFormat(map.msg, arg1, arg2);
-                    SendLog(id, tmp.ToString(), map.type);
+                    StringBuilder message = new StringBuilder();
+                    message.AppendFormat(map.msg, arg1, arg2);
+                    SendLog(id, message.ToString(), map.type);
                     return;
                 }
             }
@@ -230,9 +229,8 @@ namespace PanelCommon
 
             public Int32 CompareTo(object obj)
             {
-                EVENT_LOG e1 = this;
-                EVENT_LOG e2 = (EVENT_LOG)obj;
-                return e1.time.CompareTo(e2.time);
+                EVENT_LOG other = (EVENT_LOG)obj;
+                return time.CompareTo(other.time);
             }
         }
         public static void ReadRecentLogFile(string drive_letter, ref ArrayList alEventLog)
@@ -276,8 +274,7 @@ namespace PanelCommon
         {
             try
             {
-                var split_targets = "\",\"";
-                string[] separator = { split_targets, "\""};
+                string[] separator = { "\",\"", "\""};
                 using (StreamReader sr = new StreamReader(log_file_name))
                 {
                     String line;

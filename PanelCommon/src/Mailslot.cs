@@ -183,10 +183,9 @@ namespace PanelCommon
                 }
 
                 uint messageSize = (uint)Marshal.SizeOf(typeof(LogReport.LTFS_LOG_MESSAGE));
-                int MAX_MESSAGE_SIZE = 332;
-                if ((uint)MAX_MESSAGE_SIZE != messageSize)
+                if (LogReport.SIZE_LTFS_LOG_MESSAGE != messageSize)
                 {
-                    LogReport.WriteInternalLogFile(String.Format("WriteLog: Invalid log_message size {0}, {1}", messageSize, (uint)MAX_MESSAGE_SIZE));
+                    LogReport.WriteInternalLogFile(String.Format("WriteLog: Invalid log_message size {0}, {1}", messageSize, LogReport.SIZE_LTFS_LOG_MESSAGE));
                     return;
                 }
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO.Pipes;
 using System.IO;
-using System.Diagnostics;
 
 
 namespace PanelCommon
@@ -64,7 +63,7 @@ namespace PanelCommon
         //=========================================================
         public bool OpenConfigPanel(ref string err)
         {
-            LogReport.Send(60102, String.Format("OpenConfigPane"));
+            LogReport.Send(60102, "OpenConfigPane");
             string send_err = "";
             return_code c = SendNotice(NamedPipe_Wait, "1", /* NamedPipe Timeout*/5000, ref send_err);
             if (c != return_code.no_error)
@@ -83,7 +82,7 @@ namespace PanelCommon
         //=========================================================
         public return_code CloseConfigPanel(ref string err)
         {
-            LogReport.Send(60102, String.Format("CloseConfigPane"));
+            LogReport.Send(60102, "CloseConfigPane");
             string response = "";
             return SendReceiveNotice(NamedPipe_Wait, "4", ref response, /* NamedPipe Timeout*/5000, ref err);
         }

@@ -12,7 +12,7 @@ namespace PanelCommon{
         
         private struct EDITBALLOONTIP
         {
-            public int Struct;
+            public int cbStruct;
             [MarshalAs(UnmanagedType.LPWStr)]
             public string Title;
             [MarshalAs(UnmanagedType.LPWStr)]
@@ -26,7 +26,7 @@ namespace PanelCommon{
         public static void ShowBalloonTip(IntPtr handle, string title, string text)
         {
             EDITBALLOONTIP tip = new EDITBALLOONTIP();
-            tip.Struct = Marshal.SizeOf(typeof(EDITBALLOONTIP));
+            tip.cbStruct = Marshal.SizeOf(typeof(EDITBALLOONTIP));
             tip.Title = title;
             tip.Text = text;
             SendMessage(handle, EM_SHOWBALLOONTIP, IntPtr.Zero, ref tip);

@@ -5,7 +5,6 @@
  * the same mutex. The class itself never creates or holds a mutex; it only produces names.
  */
 using System;
-using System.Text;
 using System.Runtime.InteropServices;
 
 namespace PanelCommon

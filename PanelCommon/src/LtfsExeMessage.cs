@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Runtime.InteropServices;
-using System.Runtime;
 
 namespace PanelCommon
 {
@@ -359,16 +358,16 @@ namespace PanelCommon
                 }
 
                 // get devname string
-                StringBuilder tmp = new StringBuilder();
+                StringBuilder devnameBuilder = new StringBuilder();
                 for (int n = 0; n < LEN_DEVNAME; n++)
                 {
                     if (reply.devname[n] == '\0')
                     {
                         break;
                     }
-                    tmp.Append(reply.devname[n]);
+                    devnameBuilder.Append(reply.devname[n]);
                 }
-                devname = tmp.ToString();
+                devname = devnameBuilder.ToString();
             }
             catch (Exception e)
             {
