@@ -14,16 +14,13 @@ using LtfsMgmtLib.Exceptions;
 using LtfsMgmtRes.Properties;
 
 namespace LtfsApi10 {
-	using GUID=System.Runtime.InteropServices.GuidAttribute;
-	using ProgId=System.Runtime.InteropServices.ProgIdAttribute;
-	using CCA=System.Runtime.InteropServices.ClassInterfaceAttribute;
-	using CIT=System.Runtime.InteropServices.ClassInterfaceType;
+	using System.Runtime.InteropServices;
 
 	/// <summary>
 	/// CLtfsObject.
 	/// </summary>
-	[GUID("D22F1577-4EDC-4349-AC11-0D0C45D5A822")]
-	[CCA(CIT.None), ProgId("LtfsApi10.LtfsObject")]
+	[Guid("D22F1577-4EDC-4349-AC11-0D0C45D5A822")]
+	[ClassInterface(ClassInterfaceType.None), ProgId("LtfsApi10.LtfsObject")]
 	public class CLtfsObject : ILtfsObject, LtfsMgmtLib.Base.IBase, LtfsMgmtLib.Base.ILogging {
 		/// <summary>
 		/// Enum allsome constants represent supported method in this class.

@@ -1,8 +1,6 @@
 using System;
 
-using LtfsMgmtLib;
 using LtfsMgmtLib.Requests;
-using LtfsMgmtRes;
 
 namespace LtfsApi10
 {
