@@ -453,7 +453,7 @@ namespace LtfsAtMntSvc
             Dictionary<string, object> roRegVals = CMisc.GetRegistryValues(m_roDefValMap, InternalResources.REGKEY_LtfsAtMntSvc_Parameters);
 
             TimeSpan tsSpanPeriod = ( TimeSpan )roRegVals[InternalResources.REGVAL_MediaInsertionCheckInterval];
-            int roCheckDeviceAtMediaInsertionCheckCountOf = ( int )roRegVals[InternalResources.REGVAL_CheckDeviceAtMediaInsertionCheckCountOf];
+            int nCheckDeviceAtMediaInsertionCheckCountOf = ( int )roRegVals[InternalResources.REGVAL_CheckDeviceAtMediaInsertionCheckCountOf];
 
             try
             {
@@ -473,7 +473,7 @@ namespace LtfsAtMntSvc
                     // The counter is read before it is incremented, so with N = 5 ticks 0, 5, 10
                     // do a full rescan and the others refresh media state only. A setting of 0
                     // makes the modulo throw, which the catch below logs.
-                    bool IsFrsDrvLtPolling = (0 == ((m_nElapsedCount++) % roCheckDeviceAtMediaInsertionCheckCountOf));
+                    bool IsFrsDrvLtPolling = (0 == ((m_nElapsedCount++) % nCheckDeviceAtMediaInsertionCheckCountOf));
                     bool isSucceeded = RefreshCurrentDeviceMap(IsFrsDrvLtPolling == false);
                     // If the refresh fails, nothing is compared or mounted this tick.
                     if (isSucceeded && false == (null == m_roCurrDeviceMap))
