@@ -173,8 +173,8 @@ namespace LtfsCmdRollback
             {
                 // The same format string serves the header and each row, so the generation and
                 // date columns line up under their titles.
-                string strHeader = StringResources.cmdRollback_Line_Format;
-                string strLine = string.Format(strHeader, StringResources.cmdRollback_Header_Generations, StringResources.cmdRollback_Header_DateTime);
+                string strLineFormat = StringResources.cmdRollback_Line_Format;
+                string strLine = string.Format(strLineFormat, StringResources.cmdRollback_Header_Generations, StringResources.cmdRollback_Header_DateTime);
 
                 // ヘッダーの表示
                 Console.WriteLine(strLine);
@@ -183,7 +183,7 @@ namespace LtfsCmdRollback
                 // ロールバック先世代リストの表示
                 foreach(CLtfsRollbackPoint rp in base.RollbackPoints)
                 {
-                    strLine = string.Format(strHeader, rp.Generation, rp.DateTime);
+                    strLine = string.Format(strLineFormat, rp.Generation, rp.DateTime);
                     Console.WriteLine(strLine);
                 }
 
