@@ -40,8 +40,7 @@ namespace LtfsCmdUnformat
 
         public bool HandleArg_E(string strOpt, IEnumerable<string> astrVal)
         {
-            // The double assignment is harmless; bRet ends up holding the handler's result.
-            Boolean bRet = bRet = this.HandleArg_OptNoVal(strOpt, astrVal);
+            Boolean bRet = this.HandleArg_OptNoVal(strOpt, astrVal);
 
             // The flag is set only when the option was accepted without a value.
             if (bRet == true)
@@ -56,7 +55,7 @@ namespace LtfsCmdUnformat
 
         public bool HandleArg_LW(string strOpt, IEnumerable<string> astrVal)
         {
-            Boolean bRet = bRet = this.HandleArg_OptNoVal(strOpt, astrVal);
+            Boolean bRet = this.HandleArg_OptNoVal(strOpt, astrVal);
 
             if (bRet == true)
             {
@@ -91,8 +90,7 @@ namespace LtfsCmdUnformat
 
             Console.WriteLine(StringResources.formComplete_Unformat_Label1);
 
-            // The cast assumes Results is an object array and fails otherwise.
-            foreach (object o in (object[])OperationResult.Results)
+            foreach (object o in OperationResult.Results)
             {
                 Console.WriteLine(o.ToString());
             }
