@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
-using LtfsMgmtLib;
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Requester;
 using LtfsMgmtLib.Requests;
