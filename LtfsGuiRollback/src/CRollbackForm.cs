@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using LtfsMgmtLib;
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Requests;
 using LtfsMgmtLib.Exceptions;
