@@ -1,7 +1,5 @@
 using System;
 using System.Diagnostics;
-
-using LtfsMgmtLib.Exceptions;
 using RES_MSG = LtfsMgmtRes.Properties.MessageResources;
 
 namespace LtfsMgmtLib.Base {

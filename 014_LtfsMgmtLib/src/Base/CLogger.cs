@@ -1,9 +1,6 @@
-using System;
 using System.Diagnostics;
 using LtfsMgmtLib.AncientCode.PanelCommon;
-using LtfsMgmtLib.AncientCode.LtfsManager;
 using RegistryAccess = LtfsMgmtLib.AncientCode.LtfsManager.RegistryAccess;
-using Microsoft.Win32;
 
 namespace LtfsMgmtLib.Base
 {

@@ -1,8 +1,3 @@
-using LtfsMgmtRes.Properties;
-using Microsoft.Win32;
-
-using LtfsMgmtLib.Base;
-
 namespace LtfsMgmtLib.Base
 {
     ///********************************************************************

@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using System.Security.Principal;
 using System.Windows.Forms;
-using System.ServiceModel;
-using System.Management;
 using System.Text.RegularExpressions;
 using Microsoft.Win32.SafeHandles;
 using System.Collections;
 using System.Diagnostics;
-using LtfsMgmtLib.Requester;
-using LtfsMgmtLib.Server.Processors;
 using LtfsMgmtRes.Properties;
 
 namespace LtfsMgmtLib.Base

@@ -4,10 +4,8 @@
  * the inherited stack-frame setter, so callers pass no text of their own.
  */
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Diagnostics;
-using LtfsMgmtLib.Base;
 using LtfsMgmtRes.Properties;
 
 namespace LtfsMgmtLib.Exceptions

@@ -6,9 +6,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using LtfsMgmtRes.Properties;
-using LtfsMgmtLib.Base;
-
 
 namespace LtfsMgmtLib.Exceptions
 {

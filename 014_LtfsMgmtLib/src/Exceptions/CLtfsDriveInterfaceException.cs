@@ -12,7 +12,6 @@ using LtfsMgmtRes.Properties;
 using System;
 using System.Diagnostics;
 using System.Runtime.Serialization;
-using System.Windows.Forms;
 
 namespace LtfsMgmtLib.Exceptions
 {

@@ -7,7 +7,6 @@
  * value under the same key. GetDataKeyName lets readers build the same keys to look the values up.
  */
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Diagnostics;
 using LtfsMgmtLib.Base;

@@ -1,13 +1,3 @@
-using System.ServiceModel;
-
-using LtfsMgmtLib.Base;
-using LtfsMgmtLib.Exceptions;
-using LtfsMgmtLib.Requests;
-using LtfsMgmtLib.Requests.LE;
-using LtfsMgmtLib.Server;
-
-using LtfsMgmtRes.Properties;
-
 namespace LtfsMgmtLib.Requester
 {
     public class CWaitFormState

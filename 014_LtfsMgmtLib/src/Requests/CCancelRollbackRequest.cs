@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using LtfsMgmtLib.Base;
 
 namespace LtfsMgmtLib.Requests
 {

@@ -2,9 +2,7 @@
  * Data contract for a management request whose only added member, DeviceInfo, carries a
  * CLtfsDeviceInfo over WCF, with everything else coming from CMgmtRequest.
  */
-using System.ServiceModel;
 using System.Runtime.Serialization;
-using LtfsMgmtLib.Requester;
 using LtfsMgmtLib.Base;
 
 namespace LtfsMgmtLib.Requests

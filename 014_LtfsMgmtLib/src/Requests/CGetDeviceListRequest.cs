@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using System.Collections;
 
 using System.Runtime.Serialization;
 
 using LtfsMgmtLib.Base;
-using LtfsMgmtLib.Exceptions;
 
 namespace LtfsMgmtLib.Requests {
     [DataContract]

@@ -1,9 +1,5 @@
 using System.Text;
 
-using LtfsMgmtLib.Base;
-using LtfsMgmtLib.Exceptions;
-using LtfsMgmtLib.Requests;
-
 namespace LtfsMgmtLib.Requests {
     public class CUnformatOptions {
         public CUnformatOptions() {

@@ -1,8 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Management;
-using System.Collections.Generic;   
-using System.Security.Principal;
+using System.Collections.Generic;
 using LtfsMgmtLib.Base;
 
 namespace LtfsMgmtLib.Server

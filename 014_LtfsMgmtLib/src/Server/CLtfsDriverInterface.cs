@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Microsoft.Win32;
-using LtfsMgmtRes.Properties;
 using LtfsMgmtLib.Exceptions;
 using LtfsMgmtLib.Base;
 

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Threading;
-
-using LtfsMgmtLib.AncientCode.LtfsManager;
 using LtfsMgmtLib.AncientCode.PanelCommon;
 using LtfsExeMessage = LtfsMgmtLib.AncientCode.LtfsManager.LtfsExeMessage;
 using LtfsMgmtLib.Base;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Management;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using System.IO;
 
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using LtfsMgmtLib.Base;
-using LtfsMgmtLib.Properties;
 using LtfsMgmtLib.Requests;
 using LtfsMgmtLib.Exceptions;
 using LtfsMgmtLib.AncientCode;

@@ -1,13 +1,9 @@
 using System;
-using System.Management;
-using System.Collections;
 using System.Collections.Generic;
 
 using LtfsMgmtLib.Base;
-using LtfsMgmtLib.Requests;
 using LtfsMgmtLib.Requester;
 using LtfsMgmtRes.Properties;
-using LtfsMgmtLib.Requests.LE;
 
 namespace LtfsMgmtLib.Server
 {

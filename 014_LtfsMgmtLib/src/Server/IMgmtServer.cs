@@ -1,7 +1,4 @@
-using System.Linq;
-
 using System.ServiceModel;
-using LtfsMgmtLib.Requests;
 
 namespace LtfsMgmtLib.Server
 {

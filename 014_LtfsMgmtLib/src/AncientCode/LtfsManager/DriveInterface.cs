@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 using System.Runtime.InteropServices;
-using LtfsMgmtRes.Properties;
-using LtfsMgmtLib.Properties;
 
 namespace LtfsMgmtLib.AncientCode.LtfsManager
 {

@@ -1,14 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
-using System.IO;
-using System.Management;
 using Microsoft.Win32;
-using System.Windows.Forms;
-using System.Diagnostics;
-using System.ServiceModel;
-using LtfsMgmtRes;
 
 namespace LtfsMgmtLib.AncientCode.LtfsManager
 {

@@ -9,7 +9,6 @@ using System;
 using System.Collections;
 using Microsoft.Win32;
 using System.Text;
-using LtfsMgmtLib.AncientCode.PanelCommon;
 
 namespace LtfsMgmtLib.AncientCode.LtfsManager
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Collections;
 using System.Text;
 
 namespace LtfsMgmtLib.AncientCode.PanelCommon

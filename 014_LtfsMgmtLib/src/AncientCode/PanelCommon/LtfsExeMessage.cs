@@ -1,15 +1,7 @@
 using System;
-using Microsoft.Win32;
 using System.Text;
-using System.Security.Principal;
 using System.Runtime.InteropServices;
-using LtfsMgmtLib.AncientCode.PanelCommon;
 using LtfsMgmtLib.AncientCode.PanelCommon.Properties;
-using System.Windows.Forms;
-using System.ServiceModel;
-using System.ServiceModel.Description;
-using System.ServiceModel.Channels;
-using System.IO;
 using NamedPipe = PanelCommon.NamedPipe;
 
 

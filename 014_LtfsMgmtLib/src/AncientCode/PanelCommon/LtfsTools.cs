@@ -10,8 +10,6 @@
 using System;
 using System.Diagnostics;
 using System.Collections;
-using System.Management;
-using Microsoft.Win32;
 
 
 namespace LtfsMgmtLib.AncientCode.PanelCommon

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using System.Text;
 using Microsoft.Win32;
 

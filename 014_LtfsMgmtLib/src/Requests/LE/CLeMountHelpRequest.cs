@@ -1,7 +1,4 @@
-using LtfsMgmtLib.Base;
 using System.Runtime.Serialization;
-using LtfsMgmtLib.Requester;
-using LtfsMgmtRes.Properties;
 
 namespace LtfsMgmtLib.Requests.LE
 {

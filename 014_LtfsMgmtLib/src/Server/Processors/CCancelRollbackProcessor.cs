@@ -1,7 +1,4 @@
-using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Requests;
-using System.ServiceModel;
-using System.ServiceModel.Channels;
 
 namespace LtfsMgmtLib.Server.Processors
 {

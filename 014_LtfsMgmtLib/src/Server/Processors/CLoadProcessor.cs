@@ -1,9 +1,3 @@
-using System.Net.NetworkInformation;
-using System.Management;
-using System.Net.Sockets;
-
-using LtfsMgmtLib.Base;
-using LtfsMgmtLib.Exceptions;
 using LtfsMgmtLib.Requests;
 
 namespace LtfsMgmtLib.Server.Processors {

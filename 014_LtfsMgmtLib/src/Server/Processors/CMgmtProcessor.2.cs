@@ -1,7 +1,3 @@
-using System.Collections.Concurrent;
-using CR = LtfsMgmtLib.Server;
-using RQ = LtfsMgmtLib.Requests;
-
 namespace LtfsMgmtLib.Server.Processors
 {
     /// <summary>

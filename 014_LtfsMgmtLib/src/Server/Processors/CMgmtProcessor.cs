@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;

@@ -2,7 +2,6 @@ using System;
 
 using LtfsMgmtLib.Base;
 using LtfsMgmtLib.Exceptions;
-using LtfsMgmtLib.Requester;
 using LtfsMgmtLib.Requests;
 using LtfsMgmtRes.Properties;
 

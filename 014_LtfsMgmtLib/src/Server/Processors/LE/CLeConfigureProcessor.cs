@@ -4,7 +4,6 @@ using LtfsMgmtLib.Properties;
 using LtfsMgmtLib.Requests.LE;
 using LtfsMgmtLib.Requester;
 using LtfsMgmtRes.Properties;
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 

@@ -1,10 +1,7 @@
 using LtfsMgmtLib.Base;
-using LtfsMgmtLib.Exceptions;
 using LtfsMgmtLib.Properties;
 using LtfsMgmtLib.Requests.LE;
 using LtfsMgmtLib.Requester;
-using LtfsMgmtRes.Properties;
-using Microsoft.Win32;
 using System.Collections.Generic;
 
 namespace LtfsMgmtLib.Server.Processors.LE

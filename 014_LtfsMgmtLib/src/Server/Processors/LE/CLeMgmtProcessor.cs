@@ -8,13 +8,11 @@
  * waits up to the help timeout, and stores the exit code on the request.
  */
 using System;
-using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using LtfsMgmtLib.Requests;
 using LtfsMgmtLib.Base;
-using LtfsMgmtLib.Requests.LE;
 using LtfsMgmtLib.Requester;
 using LtfsMgmtLib.Exceptions;
 using LtfsMgmtRes.Properties;
