@@ -124,9 +124,9 @@ namespace LtfsMgmtLib.Server
             {
                 string strDriverPath = "ltfs\\libtape-scsilib.dll";
 
-                Object strTmpPath = Microsoft.Win32.Registry.GetValue(
+                Object objDriverPath = Microsoft.Win32.Registry.GetValue(
                     "HKEY_LOCAL_MACHINE\\SOFTWARE\\IBM\\LTFS\\Libraries", "DriveInterface", strDriverPath);
-                string strLoadingPath = ReferenceEquals(strTmpPath, null) ? strDriverPath : (string)strTmpPath;
+                string strLoadingPath = ReferenceEquals(objDriverPath, null) ? strDriverPath : (string)objDriverPath;
 
                 sm_hLibDriver = CLtfsDriverInterface.LoadLibrary(strLoadingPath);
                 if (IntPtr.Zero.Equals(sm_hLibDriver))
@@ -145,10 +145,10 @@ namespace LtfsMgmtLib.Server
                                         String.Format("Failed to resolve proc address in library {0}", strLoadingPath)));
                 }
 
-                var TapeDevGetWinOps = (
+                var fnTapeDevGetWinOps = (
                     Marshal.GetDelegateForFunctionPointer(procAddrTapeDevGetWinOps, typeof(DTapeDevGetWinOps)) as DTapeDevGetWinOps);
-                var intTmp = TapeDevGetWinOps();
-                sm_rsWinTapeOps = (win_tape_ops)Marshal.PtrToStructure(intTmp, typeof(win_tape_ops));
+                var ptrWinTapeOps = fnTapeDevGetWinOps();
+                sm_rsWinTapeOps = (win_tape_ops)Marshal.PtrToStructure(ptrWinTapeOps, typeof(win_tape_ops));
                 sm_roInitialException = null;
             }
             catch (Exception e)
@@ -378,8 +378,8 @@ namespace LtfsMgmtLib.Server
                 switch (iRet)
                 {
                     case 0              : eState = EMediaState.LOAD     ; break;
-                    case 0x00005101     : eState = EMediaState.NEED_INIT; break;
-                    case 0x00005102     : eState = EMediaState.NO_MEDIA ; break;
+                    case (int)EDriveInterfaceErrorCode.NEEDINIT : eState = EMediaState.NEED_INIT; break;
+                    case (int)EDriveInterfaceErrorCode.NOMEDIA  : eState = EMediaState.NO_MEDIA ; break;
                 }
             }
             catch (Exception e)

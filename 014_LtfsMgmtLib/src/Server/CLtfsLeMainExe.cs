@@ -204,8 +204,8 @@ namespace LtfsMgmtLib.Server
       {
         for (int i = 0; i < PipeRetryCount; i++)
         {
-          bool flg = m_roResponseWaitHandle.WaitOne(PipeRetryInterval);
-          if (flg)
+          bool isSignaled = m_roResponseWaitHandle.WaitOne(PipeRetryInterval);
+          if (isSignaled)
           {
             lock (m_roResponseQue)
             {

@@ -203,13 +203,13 @@ namespace LtfsMgmtLib.Server
                 for (int i = 0; i < num; ++i)
                 {
                     IntPtr ptrResult = (IntPtr)(ptrDevInfo.ToInt64() + System.Runtime.InteropServices.Marshal.SizeOf(typeof(cc_changer_info_win)) * i);
-                    cc_changer_info_win ccact =
+                    cc_changer_info_win roChangerInfo =
                         (cc_changer_info_win)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrResult, typeof(cc_changer_info_win));
 
                     try
                     {
-                        CScsiDeviceInfo data = GetScsiDeviceInfo(ccact.name);
-                        data.SerialNumber = ccact.serial_number;
+                        CScsiDeviceInfo data = GetScsiDeviceInfo(roChangerInfo.name);
+                        data.SerialNumber = roChangerInfo.serial_number;
 
                         lstTapeList.Add(data);
                     }
@@ -279,7 +279,7 @@ namespace LtfsMgmtLib.Server
                 slmain_device_info devinfo =
                     (slmain_device_info)Marshal.PtrToStructure(ptrDevInfo, typeof(slmain_device_info));
 
-                isLtfsSupported = ((char)devinfo.supported != '\0') ? true : false;
+                isLtfsSupported = (devinfo.supported != '\0') ? true : false;
                 strDeviceName   = devinfo.deviceName;
                 strModelName    = devinfo.modelName;
                 strVendorName   = devinfo.vendorName;
@@ -408,10 +408,10 @@ namespace LtfsMgmtLib.Server
                 for (int i = 0; i < num; ++i)
                 {
                     IntPtr ptrResult = (IntPtr)(ptrDevInfo.ToInt64() + System.Runtime.InteropServices.Marshal.SizeOf(typeof(cc_changer_info_win)) * i);
-                    cc_changer_info_win ccact =
+                    cc_changer_info_win roChangerInfo =
                         (cc_changer_info_win)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrResult, typeof(cc_changer_info_win));
 
-                    CLtfsDevice data = CLtfsLeDevice.GetLtfsDevice(ccact.name, ccact);
+                    CLtfsDevice data = CLtfsLeDevice.GetLtfsDevice(roChangerInfo.name, roChangerInfo);
 
                     lstTapeList.Add(data);
                 }
@@ -455,7 +455,7 @@ namespace LtfsMgmtLib.Server
             {
                 if (!strDottedScsiAddress.Equals(strFakeMultiPath))
                 {
-                    int nErrCode = 20740;
+                    int nErrCode = (int)EDriveInterfaceErrorCode.NOT_FOUND;
                     CLtfsDriveInterfaceException ex = new CLtfsDriveInterfaceException(string.Format(MessageResources.LTFS60201E, "get_info()", nErrCode.ToString()));
                     throw ex;
                 }

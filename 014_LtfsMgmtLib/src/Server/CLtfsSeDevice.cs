@@ -68,22 +68,22 @@ namespace LtfsMgmtLib.Server
             IDictionary<string, CScsiDeviceInfo> roMap = CScsiDeviceInfo.CreateDeviceMapFromRegistry();
             foreach (KeyValuePair<string, CScsiDeviceInfo> oElem in roMap)
             {
-                bool flgSuccess;
+                bool flgLtfsSupported;
                 string strDotted = oElem.Value.DottedScsiNotation;
                 string strDeviceName, strModelName, strVendoName, strVendoRevInfo, strVendoDeviceSerial;
                 int iResult = CLtfsDriverInterface.GetInfo(
-                    strDotted, out flgSuccess,
+                    strDotted, out flgLtfsSupported,
                     out strDeviceName, out strModelName, out strVendoName, out strVendoRevInfo, out strVendoDeviceSerial);
 
                 switch (iResult)
                 {
-                case 20740:
-                case 20741:
+                case (int)EDriveInterfaceErrorCode.NOT_FOUND:
+                case (int)EDriveInterfaceErrorCode.NOT_VALID:
                     // 対象外です.
                     break;
 
                 default:
-                    if (flgSuccess)
+                    if (flgLtfsSupported)
                     {
                         CLtfsSeDevice roLtfsDevice = new CLtfsSeDevice( oElem.Value );
                         roLtfsDevice.DeviceName = strDeviceName;
@@ -108,18 +108,18 @@ namespace LtfsMgmtLib.Server
         /// <summary>ドライブのデバイス情報を取得して保存します。</summary>
         public override int RefreshInquiryData()
         {
-            bool flgSuccess;
+            bool flgLtfsSupported;
             string strDotted = DottedScsiNotation;
             string strDeviceName, strModelName, strVendoName, strVendoRevInfo, strVendoDeviceSerial;
             int iResult;
             iResult = CLtfsDriverInterface.GetInfo(
-                strDotted, out flgSuccess,
+                strDotted, out flgLtfsSupported,
                 out strDeviceName, out strModelName, out strVendoName, out strVendoRevInfo, out strVendoDeviceSerial);
 
             switch (iResult)
             {
-            case 20740:
-            case 20741:
+            case (int)EDriveInterfaceErrorCode.NOT_FOUND:
+            case (int)EDriveInterfaceErrorCode.NOT_VALID:
                 // 対象外です.
                 break;
 

@@ -309,22 +309,22 @@ namespace LtfsMgmtLib.Server
 									System.Text.RegularExpressions.Regex roRegEx = new System.Text.RegularExpressions.Regex(strPattern);
 									if (roRegEx.IsMatch(strValueIcon))
 									{
-										var nPosLastSplressionMark = strIconKey.LastIndexOf('\\');
-										var strPPP = strIconKey.Substring(0, nPosLastSplressionMark);
-										var strCCC = strIconKey.Substring(nPosLastSplressionMark + 1);
+										var nPosLastBackslash = strIconKey.LastIndexOf('\\');
+										var strParentKey = strIconKey.Substring(0, nPosLastBackslash);
+										var strSubKeyName = strIconKey.Substring(nPosLastBackslash + 1);
 										// remove icon key
-										using (var regKey = CMisc.OpenRegistryKey(strPPP, true))
+										using (var regKey = CMisc.OpenRegistryKey(strParentKey, true))
 										{
-											regKey.DeleteSubKeyTree(strCCC);
+											regKey.DeleteSubKeyTree(strSubKeyName);
 										}
 
 										// remove label key
-										nPosLastSplressionMark = strLabelKey.LastIndexOf('\\');
-										strPPP = strLabelKey.Substring(0, nPosLastSplressionMark);
-										strCCC = strLabelKey.Substring(nPosLastSplressionMark + 1);
-										using (var regKey = CMisc.OpenRegistryKey(strPPP, true))
+										nPosLastBackslash = strLabelKey.LastIndexOf('\\');
+										strParentKey = strLabelKey.Substring(0, nPosLastBackslash);
+										strSubKeyName = strLabelKey.Substring(nPosLastBackslash + 1);
+										using (var regKey = CMisc.OpenRegistryKey(strParentKey, true))
 										{
-											regKey.DeleteSubKeyTree(strCCC);
+											regKey.DeleteSubKeyTree(strSubKeyName);
 										}
 
 										break;

@@ -109,16 +109,16 @@ namespace LtfsMgmtLib.Server
         }
         public void ResumeOutputReceive(System.Diagnostics.Process roProcess)
         {
-            bool hasExited = false;
+            bool isRunning = false;
             try
             {
-                hasExited = !roProcess.HasExited;
+                isRunning = !roProcess.HasExited;
             }
             catch (System.Exception)
             {
-                hasExited = false;
+                isRunning = false;
             }
-            if (hasExited)
+            if (isRunning)
             {
                 this.m_roTerminationWaitHandle.Reset();
                 this.m_isReceiving = true;

@@ -9,7 +9,7 @@ namespace LtfsMgmtLib.Server.Processors
             get { return (CCancelRollbackRequest)base.Request; }
         }
 
-        public static new CMgmtProcessor Create()
+        public static CMgmtProcessor Create()
         {
             return new CCancelRollbackProcessor();
         }

@@ -40,8 +40,8 @@ namespace LtfsMgmtLib.Server.Processors
 
         protected override void MainProcess()
         {
-            Exception roExcMount = null;
-            Exception roExcCheck1 = null;
+            Exception roMountException = null;
+            Exception roCheckException = null;
 
             //-----------------------------------
             // Need to unmount here because ltfsresult.txt must be 
@@ -71,7 +71,7 @@ namespace LtfsMgmtLib.Server.Processors
             catch (Exception roExcCheck)
             {
                 HandleException(roExcCheck);
-                roExcCheck1 = roExcCheck;
+                roCheckException = roExcCheck;
             }
 
             //------------------------------------------------
@@ -83,14 +83,14 @@ namespace LtfsMgmtLib.Server.Processors
                 m_roLtfsSeDevice.MountMedium();
                 PostProgress(CMgmtRequest.EProgress.MEDIUM_MOUNTED);
             }
-            catch (Exception roExcMount1)
+            catch (Exception roExcMount)
             {
-                HandleException(roExcMount1);
-                roExcMount = roExcMount1;
+                HandleException(roExcMount);
+                roMountException = roExcMount;
             }
 
-            if (!object.ReferenceEquals(roExcCheck1, null)) { throw roExcCheck1; }
-            if (!object.ReferenceEquals(roExcMount, null)) { throw roExcMount; }
+            if (!object.ReferenceEquals(roCheckException, null)) { throw roCheckException; }
+            if (!object.ReferenceEquals(roMountException, null)) { throw roMountException; }
         }
 
         //--------------------------------------------------------------

@@ -29,11 +29,11 @@ namespace LtfsMgmtLib.Server.Processors
             get { return LtfsMgmtRes.Properties.StringResources.operationFormat; }
         }
 
-        new static public CMgmtProcessor Create() { return new CFormatProcessor(); }
+        static public CMgmtProcessor Create() { return new CFormatProcessor(); }
 
         protected override void MainProcess()
         {
-            Exception exUnmount = null;
+            Exception exFormat = null;
             Exception exMount = null;
 
             PostProgress(LtfsMgmtLib.Requests.CMgmtRequest.EProgress.MEDIUM_UNMOUNTING);
@@ -50,7 +50,7 @@ namespace LtfsMgmtLib.Server.Processors
             catch (Exception e)
             {
                 HandleException(e);
-                exUnmount = e;
+                exFormat = e;
             }
 
             try
@@ -74,9 +74,9 @@ namespace LtfsMgmtLib.Server.Processors
                 exMount = e;
             }
 
-            if (false == ReferenceEquals(exUnmount, null))
+            if (false == ReferenceEquals(exFormat, null))
             {
-                throw exUnmount;
+                throw exFormat;
             }
 
             if (false == ReferenceEquals(exMount, null))

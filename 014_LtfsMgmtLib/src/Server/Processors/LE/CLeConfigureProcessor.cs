@@ -34,8 +34,8 @@ namespace LtfsMgmtLib.Server.Processors.LE
                 { InternalResources.REGVAL_LtfsLeExeOutputReceiverTimeout,                  new TimeSpan(0, 0, 0, 0, -1) }
             };
             m_roRegValMap = CMisc.GetRegistryValues(roDefaultRegValMap, InternalResources.REGKEY_LTFS_Main);
-            m_nOutputBufferSize = (int)((object)m_roRegValMap[InternalResources.REGVAL_LtfsLeExeOutputBufferSize]);
-            m_voOutputReceiverTimeout = (TimeSpan)((object)m_roRegValMap[InternalResources.REGVAL_LtfsLeExeOutputReceiverTimeout]);
+            m_nOutputBufferSize = (int)m_roRegValMap[InternalResources.REGVAL_LtfsLeExeOutputBufferSize];
+            m_voOutputReceiverTimeout = (TimeSpan)m_roRegValMap[InternalResources.REGVAL_LtfsLeExeOutputReceiverTimeout];
         }
 
         // Construction
