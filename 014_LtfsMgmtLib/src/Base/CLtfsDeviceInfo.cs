@@ -52,7 +52,7 @@ namespace LtfsMgmtLib.Base
             get
             {
                 string strKeyName = EKN.drive_state.ToString();
-                int nValue = (int)GetIntValue( strKeyName, 0 );
+                int nValue = GetIntValue( strKeyName, 0 );
                 switch( nValue )
                 {
                 case 0:     return EDriveState.RESET;

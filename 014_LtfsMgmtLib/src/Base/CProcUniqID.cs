@@ -61,7 +61,7 @@ namespace LtfsMgmtLib.Base
                 return object.ReferenceEquals(this, null);
             }
 
-            CProcUniqID roThis = this as CProcUniqID;
+            CProcUniqID roThis = this;
             CProcUniqID roThat = ro as CProcUniqID;
 
             if (object.ReferenceEquals(roThat, null))

@@ -97,7 +97,7 @@ namespace LtfsMgmtLib.AncientCode.LtfsManager
                     throw new System.Exception(string.Format("Failed to resolve proc address in library {0}", dll_name));
                 }
 
-                DTapeDevGetWinOps pfn = (DTapeDevGetWinOps)Marshal.GetDelegateForFunctionPointer(pfnTapeDevGetWinOps, typeof(DTapeDevGetWinOps)) as DTapeDevGetWinOps;
+                DTapeDevGetWinOps pfn = (DTapeDevGetWinOps)Marshal.GetDelegateForFunctionPointer(pfnTapeDevGetWinOps, typeof(DTapeDevGetWinOps));
 
                 pWinTapeOps = pfn();
             }

@@ -769,7 +769,7 @@ namespace LtfsMgmtLib.AncientCode.LtfsManager
 
             try
             {
-                StringBuilder subkey = new StringBuilder(); ;
+                StringBuilder subkey = new StringBuilder();
 
                 subkey.AppendFormat("{0}\\{1}", key_service, subkey_log);
                 key_read = Registry.LocalMachine.OpenSubKey(subkey.ToString());

@@ -91,7 +91,7 @@ namespace LtfsMgmtLib.AncientCode.LtfsManager
             {
                 //Regsitory item not found that it is described with EventsMessageFile.
                 //60021:%1 
-                ACLogThread.ServiceWriteEntry(60021, ex.Message);//ERR
+                ACLogThread.ServiceWriteEntry(AcLogEvents.LTFS_EXCEPTION, ex.Message);//ERR
                 return false;
             }
             finally

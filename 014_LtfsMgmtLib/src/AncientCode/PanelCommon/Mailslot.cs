@@ -116,7 +116,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
 			{
 				if (this.fsSlot == null)
 				{
-					fileHandle = CreateMailslot(this.slotName, maxMessageSize, MAILSLOT_WAIT_FOREVER, (int)0);
+					fileHandle = CreateMailslot(this.slotName, maxMessageSize, MAILSLOT_WAIT_FOREVER, 0);
 
 					if (fileHandle.IsInvalid)
 					{
@@ -171,9 +171,9 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
 
 				uint unBufferSize = (uint)Marshal.SizeOf(typeof(LtfsMgmtLib.AncientCode.PanelCommon.LogReport.LTFS_LOG_MESSAGE));
 
-				if (332 != unBufferSize)
+				if (LogReport.SIZE_LTFS_LOG_MESSAGE != unBufferSize)
 				{
-					LogReport.WriteInternalLogFile(string.Format("WriteLog: Invalid log_message size {0}, {1}", unBufferSize, 332));
+					LogReport.WriteInternalLogFile(string.Format("WriteLog: Invalid log_message size {0}, {1}", unBufferSize, LogReport.SIZE_LTFS_LOG_MESSAGE));
 					return;
 				}
 

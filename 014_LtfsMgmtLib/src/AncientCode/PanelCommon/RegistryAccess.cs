@@ -45,7 +45,7 @@ namespace LtfsMgmtLib.AncientCode.PanelCommon
         private const String context_kmi_dki_for_format = "KmiDkiForFormat";
 
         private const String subkey_main = "Main";
-        private const String context_ltfs_exe = "strLtfsExe";
+        private const String context_ltfs_exe = "LtfsExe";
         private const String context_work_dir = "WorkDirectory";
         private const String context_backend = "Backend";
         private const String subkey_tool = "Tools";
